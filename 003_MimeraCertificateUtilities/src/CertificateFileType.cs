@@ -1,0 +1,12 @@
+namespace Mimera.Certificate.Utilities
+{
+    /// <summary>
+    /// Formats accepted by ExportCertificateToFile. CER is written as PEM text.
+    /// </summary>
+    public enum CertificateFileType
+    {
+        PFX,
+        DER,
+        CER
+    }
+}

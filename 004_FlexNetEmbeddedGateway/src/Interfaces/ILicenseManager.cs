@@ -1,0 +1,9 @@
+using FlxDotNetClient;
+
+namespace FlexNetEmbeddedGateway.Interfaces
+{
+    public interface ILicenseManager
+    {
+        public ILicensing GetLicensingInstance();
+    }
+}

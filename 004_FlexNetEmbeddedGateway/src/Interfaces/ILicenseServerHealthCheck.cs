@@ -1,0 +1,10 @@
+using System;
+using System.Threading.Tasks;
+
+namespace FlexNetEmbeddedGateway.Interfaces
+{
+    public interface ILicenseServerHealthCheck
+    {
+        public Task<bool> HealthCheck(String hostName);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Microsoft.CodeAnalysis
+{
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Struct | AttributeTargets.Delegate)]
+    internal sealed class EmbeddedAttribute : Attribute
+    {
+    }
+}
