@@ -58,7 +58,7 @@ namespace Mimera.Certificate.Utilities
                 // still accepts the certificate.
                 cert = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), validTo);
 
-                cert.FriendlyName = certificateName;
+                if (OperatingSystem.IsWindows()) cert.FriendlyName = certificateName;
 
 
                 // ensure the private key is regenerated in the certificate
@@ -124,7 +124,7 @@ namespace Mimera.Certificate.Utilities
                 // The issuer must carry its private key, because it signs this certificate.
                 cert = request.Create(issuer, validFrom, validTo, SecurityServerCertificateSerialNumber);
 
-                cert.FriendlyName = certificateName;
+                if (OperatingSystem.IsWindows()) cert.FriendlyName = certificateName;
 
                 // ensure the private key is regenerated in the certificate
                 if (exportable)
@@ -135,7 +135,7 @@ namespace Mimera.Certificate.Utilities
                         // CopyWithPrivateKey returns a new instance, so the friendly name is
                         // carried over by hand.
                         cert = cert.CopyWithPrivateKey(rsa);                        
-                        cert.FriendlyName = friendlyName;
+                        if (OperatingSystem.IsWindows()) cert.FriendlyName = friendlyName;
                     }
                     else
                         cert = cert.CopyWithPrivateKey(ecc);
@@ -179,7 +179,7 @@ namespace Mimera.Certificate.Utilities
 
 
                 cert = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), validTo);
-                cert.FriendlyName = certificateName;
+                if (OperatingSystem.IsWindows()) cert.FriendlyName = certificateName;
 
 
                 // ensure the private key is regenerated in the certificate
@@ -242,7 +242,7 @@ namespace Mimera.Certificate.Utilities
                     validTo = issuer.NotAfter;
                 cert = request.Create(issuer, validFrom, validTo, SecurityServerCertificateSerialNumber);
 
-                cert.FriendlyName = certificateName;
+                if (OperatingSystem.IsWindows()) cert.FriendlyName = certificateName;
 
                 // ensure the private key is regenerated in the certificate
                 if (exportable)
@@ -251,7 +251,7 @@ namespace Mimera.Certificate.Utilities
                     {
                         string friendlyName = cert.FriendlyName;
                         cert = cert.CopyWithPrivateKey(rsa);
-                        cert.FriendlyName = friendlyName;
+                        if (OperatingSystem.IsWindows()) cert.FriendlyName = friendlyName;
                     }
                     else
                         cert = cert.CopyWithPrivateKey(ecc);
