@@ -276,7 +276,7 @@ namespace CALTADEX.ImageLib.TIFF
                 await writeTag(TagID.ResolutionUnit, TiffType.word, 1, page.metadata.TryGetValue("296", out meta) ? ((ushort[])meta)[0] : (ushort)1);
                 await writeTag(TagID.MinSampleValue, TiffType.word, 1, page.pixels.Min());
                 await writeTag(TagID.MaxSampleValue, TiffType.word, 1, page.pixels.Max());
-                string edit = page.metadata.ContainsKey(TagID.TL_ED_HISTORY.ToString() ?? "") ? page.metadata[TagID.TL_ED_HISTORY.ToString() ?? ""] as string : "";
+                string edit = page.metadata.ContainsKey(((int)TagID.TL_ED_HISTORY).ToString()) ? page.metadata[((int)TagID.TL_ED_HISTORY).ToString()] as string : "";
                 if (edit.Length > 0) edit += Environment.NewLine;
                 edit += $"Edited by IQTL Image Editor on {DateTime.Now.ToShortDateString()}";
                 await writeAsciiTag(TagID.TL_ED_HISTORY, edit);
@@ -595,7 +595,8 @@ namespace CALTADEX.ImageLib.TIFF
             long outputDestOffset = 0;
             for (int curStrip = 0; curStrip < stripCount; curStrip++)
             {
-                long lengthTotal = strips(curStrip);
+                // a compressed strip is read up to its decompressed length: its rows of the image
+                long lengthTotal = compressionMethod == CompressionType.None ? strips(curStrip) : Math.Min(maxRowsPerStrip, imageHeight - curStrip * maxRowsPerStrip) * imageWidth * pixelStride;
                 uint bytesRemaining = lengthTotal > maxChunkSize ? maxChunkSize : (uint)lengthTotal;
                 byte[] buffer = new byte[bytesRemaining];
                 long decompressedBytes = 0;
