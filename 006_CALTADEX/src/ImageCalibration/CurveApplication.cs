@@ -3,7 +3,6 @@ using CALTADEX.Port.KT;
 using CALTADEX.Port;
 using System.Drawing;
 using CALTADEX.Port.D;
-using CALTADEX.Util;
 
 
 namespace CALTADEX.ImageCalibration;
