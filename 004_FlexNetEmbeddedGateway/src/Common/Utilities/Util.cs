@@ -45,7 +45,10 @@ namespace FlexNetEmbeddedGateway.Common.Utilities
                     if (Directory.CreateDirectory(defaultTSDirectoryPath).Exists)
                     {
                         folderPath = defaultTSDirectoryPath;
-                        SetAccessPermission(folderPath);
+                        if (OperatingSystem.IsWindows())
+                        {
+                            SetAccessPermission(folderPath);
+                        }
                     }
                 }
                 catch (Exception ex)
@@ -152,6 +155,10 @@ namespace FlexNetEmbeddedGateway.Common.Utilities
         }
         private static string GetHardDiskSerialNumber()
         {
+            if (!OperatingSystem.IsWindows())
+            {
+                return string.Empty;
+            }
             var mbs = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMedia");
             ManagementObjectCollection moc = mbs.Get();
             foreach (ManagementObject o in moc)

@@ -55,9 +55,7 @@ namespace FlexNetEmbeddedGateway.LicenseHandler.NodeLocked
                         capabilityRequestOptions.AddRightsId(new RightsIdData(item.ActivationId, item.Count, rOptions));
                     }
 
-                    // IsReturn is set to true for every request built here, whatever
-                    // isCallFromReturn is.
-                    capabilityRequestOptions.IsReturn = true;
+                    capabilityRequestOptions.IsReturn = isCallFromReturn;
 
                     ICapabilityRequestData capReqDataFromTrivialActivation = mLicenseManager.GetLicensingInstance()
                     .GetCapabilityInstance().CreateCapabilityRequest(capabilityRequestOptions);
