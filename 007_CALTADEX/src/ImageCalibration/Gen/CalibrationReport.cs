@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using PdfSharp.Drawing;
+using PdfSharp.Fonts;
 using PdfSharp.Pdf;
 using CALTADEX.ImageKit;
 using CALTADEX.UIKit;
@@ -108,7 +109,7 @@ namespace CALTADEX.ImageCalibration.Gen {
             // Calculate scaled dimensions
             var scaledWidth = inner.Width * scale;
             var scaledHeight = inner.Height * scale;
-            return XRect.FromLTRB(outer.x + (outer.Width - scaledWidth) / 2, outer.y, outer.x + (outer.Width + scaledWidth) / 2, outer.y + scaledHeight);
+            return XRect.FromLTRB(outer.X + (outer.Width - scaledWidth) / 2, outer.Y, outer.X + (outer.Width + scaledWidth) / 2, outer.Y + scaledHeight);
         }
 
         /// <summary>
@@ -117,9 +118,10 @@ namespace CALTADEX.ImageCalibration.Gen {
         /// step.
         /// </summary>
         public static PdfDocument Build(Calibration calibration, ImageMemory mem, GxPMetadata meta) {
+            GlobalFontSettings.FontResolver ??= new ReportFontResolver();
             string fname = "Arial Unicode MS";
-            var fontTitle = new XFont(fname, 7, XFontStyle.Regular);
-            var fontHeader = new XFont(fname, 14, XFontStyle.Regular);
+            var fontTitle = new XFont(fname, 7, XFontStyleEx.Regular);
+            var fontHeader = new XFont(fname, 14, XFontStyleEx.Regular);
             var fontDetails = new XFont("Courier New", 7);
 
             // Step i is paired by position with Application[i], and its sample is the pixel value

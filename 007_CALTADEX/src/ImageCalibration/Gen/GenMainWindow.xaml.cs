@@ -11,7 +11,6 @@ using OxyPlot;
 using CALTADEX.ImageKit;
 using CALTADEX.UIKit;
 using CALTADEX.StateKit;
-using CALTADEX.ScriptKit;
 
 namespace CALTADEX.ImageCalibration.Gen;
 
@@ -28,10 +27,8 @@ public partial class GenMainWindow : Window {
     // Only a calibration with no map picks up the registry default, and only when a default index
     // is set; -1 means none.
     if (initialState.Calibration.Map.Name == "[None]" && wedgeRegistry.DefaultWedge > -1) {
-      // The with expression makes a new record, so assigning Map below leaves the caller's
-      // calibration untouched.
-      calibration = initialState.Calibration with { };
-      calibration.Map = wedgeRegistry.StepWedges[wedgeRegistry.DefaultWedge];
+      // The with expression makes a new record, so the caller's calibration stays untouched.
+      calibration = initialState.Calibration with { Map = wedgeRegistry.StepWedges[wedgeRegistry.DefaultWedge] };
     }
     initialState = initialState with {
       AvailableWedges = wedgeRegistry.StepWedges,
@@ -125,7 +122,7 @@ public partial class GenMainWindow : Window {
     var samples = state.Calibration.Application.Select(x => mem == null ? 0 : mem.GetPixelValueS(x.X, x.Y)).ToArray();
     // LUT length follows bit depth: 256 entries for 8-bit images, 65536 otherwise, and 0 with no
     // image.
-    var MAX = mem == null ? 0 : mem.Depth == ImageMemoryDepth.Depth8 ? 0x100 : 0x10000;
+    var MAX = mem == null ? 0 : mem.Depth == ImageMemoryDepth.EightBit ? 0x100 : 0x10000;
 
     // A curve needs at least two sample points; with fewer, curve and LUT stay null.
     var curve = samples.Length < 2 ? null : CurveApplication.Apply(state.Calibration.CurveType, state.Calibration.IntersectOrigin, state.Calibration.Map, state.Calibration.Application, mem);

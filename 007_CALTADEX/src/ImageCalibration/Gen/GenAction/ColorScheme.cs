@@ -1,9 +1,4 @@
-using ImageCalLib;
-using ImageCalLib.GenModel;
 using CALTADEX.ImageKit;
-using static CALTADEX.ImageKit.dCal;
-using static CALTADEX.ImageKit.dKit;
-using static CALTADEX.ImageKit.util;
 
 namespace CALTADEX.ImageCalibration.Gen.GenAction
 {

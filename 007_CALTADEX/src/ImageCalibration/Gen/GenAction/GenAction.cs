@@ -1,5 +1,4 @@
 namespace CALTADEX.ImageCalibration.Gen.GenAction;
-using ImageCalLib;
 
 /// <summary>
 /// Each message wraps one value; records compare by contents, not reference.
@@ -9,3 +8,4 @@ public record AvailableWedges (CalibrationMap[] wedges);
 public record WedgeApplication(System.Drawing.Point[] application);
 public record Sidebar (string sidebarName);
 public record CurveType (CALTADEX.ImageCalibration.CurveType curve);
+public record UseWedge (CalibrationMap wedge);

@@ -1,6 +1,3 @@
-using ImageCalLib;
-using ImageCalLib.GenModel;
-
 namespace CALTADEX.ImageCalibration.Gen.GenAction
 {
     /// <summary>

@@ -2,7 +2,6 @@ namespace CALTADEX.ImageCalibration.Gen.StepWedgeDefinitionData;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using ImageCalLib;
 
 internal record State (CalibrationMap[] Wedges, int SelectedWedgeIndex, EditableWedge? ActiveWedge)
 {
