@@ -264,7 +264,7 @@ namespace Mimera.Common.Installation.Forms.Layout
         /// Each control gets its own down, move and up handlers. Offsets are taken in that
         /// control's coordinates, which stays consistent while one press stays on one control.
         /// </summary>
-        public void AddFormMoveableControls(params Control[] control)
+        public void AddFormMoveableControls(params System.Windows.Forms.Control[] control)
         {
             foreach (var c in control)
             {
