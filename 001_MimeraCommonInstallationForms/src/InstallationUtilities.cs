@@ -167,5 +167,72 @@ namespace Mimera.Common.Installation.Forms
 
             return null;
         }
+
+        /// <summary>The lowest Release value of .NET Framework 4.7.2 in the registry.</summary>
+        public const int DotNetReleaseNumberFor472 = 461808;
+
+        /// <summary>The installed .NET Framework 4.x Release value from the registry; 0 when there is none.</summary>
+        public static int GetDotNetReleaseNumber ()
+        {
+            try
+            {
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey (@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full"))
+                {
+                    return key?.GetValue ("Release") is int release ? release : 0;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogFile.Out ("ERROR: " + ex.Message + Environment.NewLine + Environment.NewLine + ex);
+            }
+
+            return 0;
+        }
+
+        /// <summary>The product code of the first installed product of the upgrade code; null when there is none.</summary>
+        public static string GetProductCodeFromUpgradeCode (string upgradeCode)
+        {
+            var productCode = new System.Text.StringBuilder (39);
+            return MsiEnumRelatedProducts (upgradeCode, 0, 0, productCode) == 0 ? productCode.ToString () : null;
+        }
+
+        /// <summary>The installed product's version; null when the product is not installed.</summary>
+        public static Version GetInstalledVersion (string productCode)
+        {
+            return Version.TryParse (GetProductInfo (productCode, "VersionString"), out Version version) ? version : null;
+        }
+
+        /// <summary>The installed product's install folder; null when the product is not installed.</summary>
+        public static string GetInstalledInstallLocation (string productCode)
+        {
+            return GetProductInfo (productCode, "InstallLocation");
+        }
+
+        static string GetProductInfo (string productCode, string property)
+        {
+            if (string.IsNullOrEmpty (productCode))
+            {
+                return null;
+            }
+
+            uint length = 260;
+            var value = new System.Text.StringBuilder ((int)length);
+            uint result = MsiGetProductInfo (productCode, property, value, ref length);
+            if (result == 234)
+            {
+                // ERROR_MORE_DATA: length now holds the size needed.
+                length++;
+                value = new System.Text.StringBuilder ((int)length);
+                result = MsiGetProductInfo (productCode, property, value, ref length);
+            }
+
+            return result == 0 ? value.ToString () : null;
+        }
+
+        [System.Runtime.InteropServices.DllImport ("msi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, EntryPoint = "MsiEnumRelatedProductsW")]
+        static extern uint MsiEnumRelatedProducts (string lpUpgradeCode, uint dwReserved, uint iProductIndex, System.Text.StringBuilder lpProductBuf);
+
+        [System.Runtime.InteropServices.DllImport ("msi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, EntryPoint = "MsiGetProductInfoW")]
+        static extern uint MsiGetProductInfo (string szProduct, string szAttribute, System.Text.StringBuilder lpValueBuf, ref uint pcchValueBuf);
     }
 }

@@ -905,10 +905,10 @@ namespace Mimera.Installation.Licensing
                 // Abort installation
                 string remove = MsiGetProperty(hInstall, "INSTALLMODE", productCode);
                 // The comparison is case-sensitive and exact. Any other mode on a failed runtime
-                // check is set to "Abort", both as a property and in the data file.
+                // check is set to the abort mode, both as a property and in the data file.
                 if (!remove.Equals("REMOVE"))
                 {
-                    MsiHelper.SetProperty(hInstall, "INSTALLMODE", "Abort", GetMsiCustomActionDataFileName(productCode));
+                    MsiHelper.SetProperty(hInstall, "INSTALLMODE", InstallationModeAbort, GetMsiCustomActionDataFileName(productCode));
                 }
             }
 

@@ -91,7 +91,7 @@ namespace Mimera.Installation.Licensing
                 MsiHelper.MsiSetProperty(hInstall, "INSTALLATION_REPORT_FILENAME", reportFileName);
                 string installDir = CustomAction.MsiGetProperty(hInstall, "INSTALLDIR", mFNELicenseUtilityToolProductCode);
                 string productVersion = CustomAction.MsiGetProperty(hInstall, "ProductVersion", mFNELicenseUtilityToolProductCode);
-                string installType = CustomAction.GetInstallTypeFromInstallationMode(hInstall, mFNELicenseUtilityToolProductCode, mFNELicenseUtilityToolUpgradeCode, mLogFolderName);
+                string installType = CustomAction.GetInstallTypeFromInstallationMode(hInstall, CustomAction.MsiGetProperty(hInstall, "INSTALLMODE", mFNELicenseUtilityToolProductCode), mFNELicenseUtilityToolProductCode, mFNELicenseUtilityToolUpgradeCode);
                 mInstallationReportHandler.CreateReportHeader(installDir, productName, productVersion, installType);
             }
             // Runs on uninstall too, so the report file name reaches the deferred actions even
