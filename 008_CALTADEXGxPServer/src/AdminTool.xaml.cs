@@ -25,6 +25,7 @@ namespace CALTADEX.GxP.Server {
             // them if added later.
             Resources.Add("permSignoff", new TLValueConverter((v, p) => v is GxPUser u && u.hasPermission(GxPPermissions.signoff) ? Visibility.Visible : Visibility.Collapsed));
             Resources.Add("permAdmin", new TLValueConverter((v, p) => v is GxPUser u && u.hasPermission(GxPPermissions.admin) ? Visibility.Visible : Visibility.Collapsed));
+            Resources.Add("adminWarning", new TLValueConverter((v, p) => v is Connected c && DefAT.def.get("admin-warning-dismissed") != "1" && !c.users.Any(u => u.active && u.hasPermission(GxPPermissions.admin)) ? Visibility.Visible : Visibility.Collapsed));
             InitializeComponent();
         }
 

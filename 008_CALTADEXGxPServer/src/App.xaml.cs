@@ -53,6 +53,7 @@ namespace CALTADEX.GxP.Server
                 ServiceBase[] svs = new ServiceBase[] { new ServiceMain() };
                 // ServiceBase.Run blocks until the service stops.
                 ServiceBase.Run(svs);
+                Shutdown();
             }
             else
             {
