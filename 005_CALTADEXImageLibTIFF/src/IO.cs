@@ -270,8 +270,8 @@ namespace CALTADEX.ImageLib.TIFF
                 await writeTag(TagID.Compression, TiffType.word, 1, (ushort)1); // 1 == uncompressed
                 await writeTag(TagID.PhotometricInterpretation, TiffType.word, 1, photo);
                 await writeTag(TagID.RowsPerStrip, TiffType.dword, 1, (uint)locs.rowsPerStrip);
-                await writeTag(TagID.StripByteCounts, TiffType.dword, (uint)locs.stripByteCount.Count, (uint)locs.stripByteCountArrayPos);
-                await writeTag(TagID.StripOffsets, TiffType.dword, (uint)locs.stripOffset.Count, (uint)locs.stripOffsetArrayPos);
+                await writeTag(TagID.StripByteCounts, TiffType.dword, (uint)locs.stripByteCount.Count, (uint)(locs.stripByteCount.Count == 1 ? locs.stripByteCount[0] : locs.stripByteCountArrayPos));
+                await writeTag(TagID.StripOffsets, TiffType.dword, (uint)locs.stripOffset.Count, (uint)(locs.stripOffset.Count == 1 ? locs.stripOffset[0] : locs.stripOffsetArrayPos)); // one strip: its value sits in the entry
                 await writeTag(TagID.SamplesPerPixel, TiffType.word, 1, (ushort)page.samplesPerPixel);
                 await writeTag(TagID.ResolutionUnit, TiffType.word, 1, page.metadata.TryGetValue("296", out meta) ? ((ushort[])meta)[0] : (ushort)1);
                 await writeTag(TagID.MinSampleValue, TiffType.word, 1, page.pixels.Min());

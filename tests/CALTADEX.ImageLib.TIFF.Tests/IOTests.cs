@@ -27,9 +27,9 @@ namespace CALTADEX.ImageLib.TIFF.Tests
             Assert.Equal(MimeraHash.Verification.NotVerified, image.cyverification);
         }
 
-        static Page MakePage(string name, int bits, int offset)
+        static Page MakePage(string name, int bits, int offset, int height = 70)
         {
-            var page = new Page(name, 5, 70, bits) { pixels = Enumerable.Range(0, 350).Select(i => (ushort)((i * 150 + offset) % (1 << bits))).ToArray() };
+            var page = new Page(name, 5, height, bits) { pixels = Enumerable.Range(0, 5 * height).Select(i => (ushort)((i * 150 + offset) % (1 << bits))).ToArray() };
             page.metadata["270"] = "description " + name;
             page.metadata["271"] = "maker";
             page.metadata["282"] = new[] { 0.5 };
@@ -39,12 +39,13 @@ namespace CALTADEX.ImageLib.TIFF.Tests
         static string TempPath() => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".tif");
 
         [Theory]
-        [InlineData(8, 1)]
-        [InlineData(16, 1)]
-        [InlineData(16, 3)]
-        public async Task Write_ReadsBackPagesPixelsAndMetadata(int bits, int pageCount)
+        [InlineData(8, 1, 70)]
+        [InlineData(16, 1, 70)]
+        [InlineData(16, 3, 70)]
+        [InlineData(8, 1, 1)] // one row: a single strip
+        public async Task Write_ReadsBackPagesPixelsAndMetadata(int bits, int pageCount, int height)
         {
-            var pages = Enumerable.Range(1, pageCount).Select(p => MakePage("Channel " + p, bits, p)).ToArray();
+            var pages = Enumerable.Range(1, pageCount).Select(p => MakePage("Channel " + p, bits, p, height)).ToArray();
             string path = TempPath();
             await IO.write(new Image("TIFF", path, pages, MimeraHash.Verification.NotVerified), path);
             var read = await IO.read(path);
