@@ -184,7 +184,7 @@ public class GxPMetadataTests
 public class StepWedgeRegistryTests : IDisposable
 {
     readonly string dir = Directory.CreateTempSubdirectory().FullName;
-    readonly string? saved = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+    readonly string saved = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 
     public StepWedgeRegistryTests() => Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
 

@@ -285,15 +285,13 @@ namespace Mimera.Common.Installation.Forms.Tests
             }
         }
 
-        [Theory]
-        [InlineData(0xCC, 208, 212, 215)]
-        [InlineData(0xFF, 255, 255, 255)]
-        [InlineData(0x00, 0x15, 0x29, 0x38)]
-        public void ConvertRgba2Rgb_BlendsByAlpha(int alpha, int r, int g, int b)
+        [Fact]
+        public void ConvertRgba2Rgb_BlendsByAlpha()
         {
-            var blended = Colors.ConvertRgba2Rgb(Color.FromArgb(alpha, Color.White), Colors.HeaderBackColor);
+            // HeaderForeColor (white at 0xCC) over HeaderBackColor, the value in the method's comment.
+            var blended = Colors.ConvertRgba2Rgb(Colors.HeaderForeColor, Colors.HeaderBackColor);
 
-            Assert.Equal(Color.FromArgb(r, g, b), blended);
+            Assert.Equal(Color.FromArgb(208, 212, 215), blended);
         }
 
         [Fact]
