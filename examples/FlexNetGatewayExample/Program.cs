@@ -36,8 +36,15 @@ internal static class Program
 
         // The offline activation continues on the caller's synchronization context, as in a UI host.
         SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-        await activation.GenerateCapabilityRequest(args[0], new List<ActivationDetails> { new ActivationDetails { ActivationId = "EXAMPLE-ACTIVATION-ID", Count = 1 } });
-        Console.WriteLine($"Capability request written to {args[0]}");
+        try
+        {
+            await activation.GenerateCapabilityRequest(args[0], new List<ActivationDetails> { new ActivationDetails { ActivationId = "EXAMPLE-ACTIVATION-ID", Count = 1 } });
+            Console.WriteLine($"Capability request written to {args[0]}");
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"Capability request refused: {ex.Message}");
+        }
 
         try
         {

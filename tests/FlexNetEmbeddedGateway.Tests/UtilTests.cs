@@ -65,7 +65,7 @@ namespace FlexNetEmbeddedGateway.Tests
         public void HostIdAndDefaultTrustedStorage_AreFound()
         {
             Assert.True(Directory.Exists(Util.GetDefaultTSLocation()));
-            Assert.NotNull(Util.GetHostId());
+            Assert.NotEmpty(Util.GetHostId());
         }
 
         [Theory]

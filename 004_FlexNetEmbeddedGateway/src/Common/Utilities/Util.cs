@@ -157,6 +157,18 @@ namespace FlexNetEmbeddedGateway.Common.Utilities
         {
             if (!OperatingSystem.IsWindows())
             {
+                // Linux publishes the disk serial under /sys/block in place of WMI's Win32_PhysicalMedia.
+                foreach (string disk in Directory.Exists("/sys/block") ? Directory.GetDirectories("/sys/block") : Array.Empty<string>())
+                {
+                    foreach (string file in new[] { Path.Combine(disk, "serial"), Path.Combine(disk, "device", "serial") })
+                    {
+                        string serial = File.Exists(file) ? File.ReadAllText(file).Trim() : string.Empty;
+                        if (serial.Length > 0)
+                        {
+                            return serial;
+                        }
+                    }
+                }
                 return string.Empty;
             }
             var mbs = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMedia");
