@@ -92,6 +92,8 @@ namespace Mimera.Common.Installation.Forms
                         // window; the wrapper is still created.
                         windowWrapper = new WindowWrapper (process.MainWindowHandle);
                     }
+
+                    process.Dispose ();
                 }
 
                 return windowWrapper;

@@ -160,7 +160,7 @@ namespace Mimera.Common.Installation.Forms.Tests
         [InlineData(MessageBoxButtons.OK, MessageBoxDefaultButton.Button1, "buttonOK", "buttonOK")]
         [InlineData(MessageBoxButtons.OKCancel, MessageBoxDefaultButton.Button2, "buttonOK,buttonCancel", "buttonCancel")]
         [InlineData(MessageBoxButtons.YesNo, MessageBoxDefaultButton.Button2, "buttonYes,buttonNo", "buttonNo")]
-        [InlineData(MessageBoxButtons.YesNoCancel, MessageBoxDefaultButton.Button3, "buttonYes,buttonNo,buttonCancel", "buttonYes")]
+        [InlineData(MessageBoxButtons.YesNoCancel, MessageBoxDefaultButton.Button3, "buttonYes,buttonNo,buttonCancel", "buttonCancel")]
         [InlineData(MessageBoxButtons.RetryCancel, MessageBoxDefaultButton.Button2, "buttonOK", "buttonOK")]
         public void MessageBoxOnTop_ShowsTheButtonSetAndDefault(MessageBoxButtons buttons, MessageBoxDefaultButton defaultButton, string visible, string accept)
         {
@@ -186,7 +186,7 @@ namespace Mimera.Common.Installation.Forms.Tests
                 var label = Child<Label>(longBox, "labelMessage");
 
                 Assert.Equal(150, shortBox.Height);
-                Assert.Equal(label.Left + label.Width + 20, longBox.Width);
+                Assert.Equal(label.Left + label.Width + 20, longBox.ClientSize.Width);
                 Assert.True(longBox.Width > shortBox.Width);
             }
         }
@@ -271,6 +271,24 @@ namespace Mimera.Common.Installation.Forms.Tests
             }
         }
 
+        [Fact]
+        public void Border_DragsTheBarAfterTheCursorLeftARightEdgeForIt()
+        {
+            using (var form = new MouseForm { Size = new Size(400, 300) })
+            {
+                var border = new Border(form, Color.Black, Color.White);
+                form.Show();
+                form.MoveTo(398, 150);
+                var left = form.Left;
+
+                Raise(border, "OnMouseEnter", EventArgs.Empty);
+                Raise(border, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 100, 10, 0));
+                Raise(border, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 130, 10, 0));
+
+                Assert.Equal(left + 30, form.Left);
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -282,6 +300,31 @@ namespace Mimera.Common.Installation.Forms.Tests
                 Assert.Equal(primary ? Colors.PrimaryButtonForeColor : Colors.ButtonForeColor, button.ForeColor);
                 Assert.Equal(primary ? Colors.PrimaryButtonHoverBackColor : Colors.ButtonHoverBackColor, button.FlatAppearance.MouseOverBackColor);
                 Assert.Equal(FlatStyle.Flat, button.FlatStyle);
+            }
+        }
+
+        [Fact]
+        public void ColorButton_CentresDisabledTextOnTheButtonWhenPartlyRepainted()
+        {
+            using (var button = new ColorButton { Text = "Install", Enabled = false, Size = new Size(100, 30) })
+            {
+                Func<Rectangle, Bitmap> paint = clip =>
+                {
+                    var bitmap = new Bitmap(100, 30);
+                    using (var graphics = Graphics.FromImage(bitmap))
+                    {
+                        graphics.SetClip(new Rectangle(0, 0, 50, 30));
+                        Raise(button, "OnPaint", new PaintEventArgs(graphics, clip));
+                    }
+                    return bitmap;
+                };
+
+                using (Bitmap whole = paint(button.ClientRectangle), part = paint(new Rectangle(0, 0, 50, 30)))
+                {
+                    for (int x = 0; x < 50; x++)
+                        for (int y = 0; y < 30; y++)
+                            Assert.Equal(whole.GetPixel(x, y), part.GetPixel(x, y));
+                }
             }
         }
 

@@ -72,10 +72,10 @@ public class MessageBoxOnTop : Form
         // label gives a 150 px form.
         this.Height = this.labelMessage.Height + 100;
         // The form only ever widens here, keeping a 20 px margin to the right of the label. For
-        // example, X 61 with a 400 px label gives a width of 481.
-        if (this.labelMessage.Location.X + this.labelMessage.Width > this.Width)
+        // example, X 61 with a 400 px label gives a client width of 481.
+        if (this.labelMessage.Location.X + this.labelMessage.Width > this.ClientSize.Width)
         {
-            this.Width = this.labelMessage.Location.X + this.labelMessage.Width + 20;
+            this.ClientSize = new Size(this.labelMessage.Location.X + this.labelMessage.Width + 20, this.ClientSize.Height);
         }
 
         try
@@ -162,10 +162,13 @@ public class MessageBoxOnTop : Form
                 DyNextX                   = this.buttonNo.Location.X + this.buttonNo.Width + 5;
                 this.buttonCancel.Location = new Point(DyNextX, this.buttonCancel.Location.Y);
 
-                // Button3 falls through to Yes, the same as Button1.
                 if (defaultButton == MessageBoxDefaultButton.Button2)
                 {
                     this.AcceptButton = this.buttonNo;
+                }
+                else if (defaultButton == MessageBoxDefaultButton.Button3)
+                {
+                    this.AcceptButton = this.buttonCancel;
                 }
                 else
                 {
@@ -287,7 +290,10 @@ public class MessageBoxOnTop : Form
 
         if (iconStream != null)
         {
-            return new Icon(iconStream, iconSize);
+            using (iconStream)
+            {
+                return new Icon(iconStream, iconSize);
+            }
         }
         else
         {
@@ -312,7 +318,10 @@ public class MessageBoxOnTop : Form
 
         if (iconStream != null)
         {
-            return new Icon(iconStream, iconSize);
+            using (iconStream)
+            {
+                return new Icon(iconStream, iconSize);
+            }
         }
         else
         {

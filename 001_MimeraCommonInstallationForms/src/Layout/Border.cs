@@ -84,7 +84,8 @@ namespace Mimera.Common.Installation.Forms.Layout
 			// pixels.
 			frm.Paint += (sender, e) =>
 			{
-				e.Graphics.DrawRectangle(new Pen(Title.BackColor),
+				using (var pen = new Pen(Title.BackColor))
+				e.Graphics.DrawRectangle(pen,
 					new Rectangle
 					{
 						X = 0,
@@ -261,7 +262,7 @@ namespace Mimera.Common.Installation.Forms.Layout
 		}
 
         /// <summary>
-        /// Each control gets its own down, move and up handlers. Offsets are taken in that
+        /// Each control gets its own down, move, up and enter handlers. Offsets are taken in that
         /// control's coordinates, which stays consistent while one press stays on one control.
         /// </summary>
         public void AddFormMoveableControls(params System.Windows.Forms.Control[] control)
@@ -271,6 +272,9 @@ namespace Mimera.Common.Installation.Forms.Layout
                 c.MouseDown+=_frm_MouseDown;
                 c.MouseMove+=_frm_MouseMove;
                 c.MouseUp += _frm_MouseUp;
+                // Moves over the bar never reach the form's resize handler, so a sizing cursor
+                // left from an edge is reset here; else a press on the bar would not drag.
+                c.MouseEnter += (s, e) => { _frm.Cursor = Cursors.Default; _rsType = ResizeType.None; };
             }
         }
 

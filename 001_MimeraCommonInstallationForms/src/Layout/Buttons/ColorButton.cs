@@ -207,7 +207,7 @@ namespace Mimera.Common.Installation.Forms.Layout.Buttons
                     pevent.Graphics,
                     this.Text,
                     this.Font,
-                    pevent.ClipRectangle,
+                    this.ClientRectangle,
                     foreColor,
                     TextFormatFlags.EndEllipsis
                         | TextFormatFlags.HidePrefix
