@@ -373,7 +373,7 @@ namespace Mimera.Installation.Licensing
         {
             LogFile.AddIgnoreMethodName(nameof(LogToMsiLogFile));
             var methodName = LogFile.GetTheMethodName(1);
-            var msg = "";
+            var msg = message;
             if (!string.IsNullOrEmpty(methodName))
             {
                 msg = methodName + ": " + message;
@@ -404,7 +404,7 @@ namespace Mimera.Installation.Licensing
             {
                 LogToMsiLogFile(hInstall, "Starting process: " + command + " " + argument);
 
-                var myProcess = new Process();
+                using var myProcess = new Process();
                 myProcess.StartInfo.FileName = command;
                 myProcess.StartInfo.Arguments = argument;
                 myProcess.EnableRaisingEvents = true;
@@ -828,9 +828,7 @@ namespace Mimera.Installation.Licensing
 
             logFolder = CreateLogFolder(installType, logFolder);
 
-            // REPORT_FILE_NAME is not quoted, so a name with spaces reaches the helper split into
-            // several arguments.
-            string commandArguments = "-LOGFILENAME " + doubleQuote + msiLogFileName + "\" -TARGETDIR " + doubleQuote + logFolder + "\" -REPORT_FILE_NAME " + reportFileName + " -MSI_CA_DATA_FILE_NAME " + doubleQuote + CustomAction.GetMsiCustomActionDataFileName(productCode) + "\" -MSI_PROCESS_PID " + doubleQuote + pidId + "\"";
+            string commandArguments = "-LOGFILENAME " + doubleQuote + msiLogFileName + "\" -TARGETDIR " + doubleQuote + logFolder + "\" -REPORT_FILE_NAME " + doubleQuote + reportFileName + "\" -MSI_CA_DATA_FILE_NAME " + doubleQuote + CustomAction.GetMsiCustomActionDataFileName(productCode) + "\" -MSI_PROCESS_PID " + doubleQuote + pidId + "\"";
 
             // Any helper that is already running is stopped first, so two copies never write the
             // same target.
@@ -904,9 +902,9 @@ namespace Mimera.Installation.Licensing
             {
                 // Abort installation
                 string remove = MsiGetProperty(hInstall, "INSTALLMODE", productCode);
-                // The comparison is case-sensitive and exact. Any other mode on a failed runtime
-                // check is set to the abort mode, both as a property and in the data file.
-                if (!remove.Equals("REMOVE"))
+                // The comparison ignores case, as the mode table's does. Any other mode on a failed
+                // runtime check is set to the abort mode, both as a property and in the data file.
+                if (!remove.Equals(InstallationRemoveMode, StringComparison.InvariantCultureIgnoreCase))
                 {
                     MsiHelper.SetProperty(hInstall, "INSTALLMODE", InstallationModeAbort, GetMsiCustomActionDataFileName(productCode));
                 }

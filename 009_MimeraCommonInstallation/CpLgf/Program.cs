@@ -8,7 +8,7 @@ namespace Mimera.Common.Installation.CopyLogFile
 {
     /// <summary>
     /// The log-copy helper. The installer starts it with
-    /// -LOGFILENAME "msi log" -TARGETDIR "log folder" -REPORT_FILE_NAME name -MSI_CA_DATA_FILE_NAME "data file" -MSI_PROCESS_PID "pid";
+    /// -LOGFILENAME "msi log" -TARGETDIR "log folder" -REPORT_FILE_NAME "name" -MSI_CA_DATA_FILE_NAME "data file" -MSI_PROCESS_PID "pid";
     /// it waits for the installer process to end (the MSI log is complete only then) and copies
     /// the MSI log, named after the report, and the property data file into the log folder.
     /// An argument's value is every word up to the next switch, so an unquoted name may hold spaces.

@@ -22,7 +22,7 @@ namespace Mimera.Installation.Licensing.Tests
         // The installer's override skips the checks; without it the runtimes are missing here.
         [InlineData("DOTNETVERSION472FULL=TRUE", "", false, "InstallationMode")]
         [InlineData("DOTNETVERSION472FULL=", "", false, "AbortMode")]
-        [InlineData("DOTNETVERSION472FULL=", "REMOVE", false, "REMOVE")]
+        [InlineData("DOTNETVERSION472FULL=", "Remove", false, "Remove")]
         // Framework 4.7.2 and both .NET 6 runtimes (patch releases above the asked ones) found.
         [InlineData("DOTNETVERSION472FULL=", "", true, "InstallationMode")]
         public void SystemSearchExtended_ChecksDotNetAndAbortsWhenMissing(string flag, string mode, bool runtimesInRegistry, string expectedMode)
@@ -154,6 +154,7 @@ namespace Mimera.Installation.Licensing.Tests
                     .Select(d => Path.Combine(d, "Installation Mimera FNE License Utility Tool.log")).FirstOrDefault(File.Exists);
                 Session.WaitFor(() => copy() != null);
                 Assert.Contains("SpawnCopyLogFileProcess:  - DONE - ", File.ReadAllText(copy()));
+                Assert.Contains("-REPORT_FILE_NAME \"Installation Mimera FNE License Utility Tool\" -MSI", File.ReadAllText(copy()));
                 Directory.Delete(Path.GetDirectoryName(copy()), true);
             }
         }
