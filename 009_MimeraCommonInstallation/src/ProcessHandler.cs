@@ -67,7 +67,20 @@ namespace Mimera.Common.Installation
         /// </summary>
         Process[] GetProcesses()
         {
-            return Process.GetProcesses().Where(p => p.ProcessName.Equals(mProcessName, StringComparison.OrdinalIgnoreCase) || HostedProgramName(p).Equals(mProcessName, StringComparison.OrdinalIgnoreCase)).ToArray();
+            return Process.GetProcesses().Where(p => ProcessName(p).Equals(mProcessName, StringComparison.OrdinalIgnoreCase) || HostedProgramName(p).Equals(mProcessName, StringComparison.OrdinalIgnoreCase)).ToArray();
+        }
+
+        static string ProcessName(Process process)
+        {
+            try
+            {
+                return process.ProcessName;
+            }
+            catch (InvalidOperationException)
+            {
+                // The process ended after the list was taken.
+                return "";
+            }
         }
 
         static string HostedProgramName(Process process)
