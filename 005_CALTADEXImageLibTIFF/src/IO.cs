@@ -153,6 +153,11 @@ namespace CALTADEX.ImageLib.TIFF
                     assertType(val, typeof(uint));
                     await writeUInt32((uint)val);
                 }
+                else if (typ == TiffType.ascii)
+                {
+                    assertType(val, typeof(string));
+                    await dest.WriteAsync(Encoding.ASCII.GetBytes(((string)val).PadRight(4, '\0')));
+                }
 
                 else
                     throw new NotSupportedException("Bad type");
@@ -181,7 +186,13 @@ namespace CALTADEX.ImageLib.TIFF
                 else
                     throw new NotSupportedException("Undeferrable type");
             }
-            async Task writeAsciiTag(TagID id, string ascii) { await writeDeferredTag(id, TiffType.ascii, (uint)ascii.Length, ascii); }
+            // ASCII is NUL-terminated; up to 4 bytes of it sit in the entry itself
+            async Task writeAsciiTag(TagID id, string ascii)
+            {
+                ascii += "\0";
+                if (ascii.Length <= 4) await writeTag(id, TiffType.ascii, (uint)ascii.Length, ascii);
+                else await writeDeferredTag(id, TiffType.ascii, (uint)ascii.Length, ascii);
+            }
 
             byte byteOrderMark = (byte)(BitConverter.GetBytes((ushort)1)[0] == 1 ? 'I' : 'M');
             await dest.WriteAsync(new byte[] { byteOrderMark, byteOrderMark });
@@ -406,9 +417,7 @@ namespace CALTADEX.ImageLib.TIFF
                 var entry = await getBytes(stream, 12);
                 ushort tag = byteOrder.ToUInt16(entry, 0);
                 TiffType fieldType = (TiffType)byteOrder.ToUInt16(entry, 2);
-                uint count = fieldType == TiffType.undefine
-                    ? (uint)byteOrder.ToUInt16(entry, 4)
-                    : byteOrder.ToUInt32(entry, 4);
+                uint count = byteOrder.ToUInt32(entry, 4);
                 tagsPending.Add(new TiffTag()
                 {
                     id = tag,
@@ -435,7 +444,7 @@ namespace CALTADEX.ImageLib.TIFF
             return (totalBitsRequiredByExtraSamples + 7) / 8;
         }
 
-        private static readonly TiffType[] tagTypesEncodableInCountField = { TiffType.dword, TiffType.word, TiffType.@byte, TiffType.signedshort, TiffType.signedbyte };
+        private static readonly TiffType[] tagTypesEncodableInCountField = { TiffType.dword, TiffType.word, TiffType.@byte, TiffType.signedshort, TiffType.signedbyte, TiffType.ascii, TiffType.undefine };
 
         private struct TiffTag
         {
@@ -492,8 +501,8 @@ namespace CALTADEX.ImageLib.TIFF
                     var ret3 = new double[t.count];
                     for(int i = 0; i < t.count; i++)
                     {
-                        var numerator = byteOrder.ToInt32(bytes, i*4);
-                        var divisor = byteOrder.ToInt32(bytes, i*4 + 4);
+                        var numerator = byteOrder.ToUInt32(bytes, i*8);
+                        var divisor = byteOrder.ToUInt32(bytes, i*8 + 4);
                         ret3[i] = numerator / (double)(divisor);
                     }
                     return ret3;
@@ -538,7 +547,7 @@ namespace CALTADEX.ImageLib.TIFF
                     int byteCount = TiffTypeSize.forType(pt.type) * pt.count;
                     bool inOffset = byteCount <= 4 && tagTypesEncodableInCountField.Contains(pt.type);
                     uint offsetAsInt = byteOrder.ToUInt32(pt.offset, 0);
-                    byte[] data = inOffset ? pt.offset : await getBytesAt(stream, offsetAsInt, byteCount);
+                    byte[] data = inOffset ? pt.offset[..byteCount] : await getBytesAt(stream, offsetAsInt, byteCount);
                     tags.Add(new Tag(pt.id, tagValueFromBytes(byteOrder, pt, data)));
                     // remember where the hash tag's data was in case we want to overwrite
                     // this part of the file. Simpler than saving off the whole
@@ -619,6 +628,11 @@ namespace CALTADEX.ImageLib.TIFF
                 buffer = null;
                 dataReader = null;
             }
+            // predictor 2 stores each sample after a row's first pixel as its difference from the one before it
+            if (compressionMethod == CompressionType.LzwHorizontalDiff)
+                for (long i = 0; i < dest.Length; i++)
+                    if (i % (imageWidth * samplesPerPixel) >= samplesPerPixel)
+                        dest[i] = (ushort)((dest[i] + dest[i - samplesPerPixel]) & (maxBits > 8 ? 0xFFFF : 0xFF));
             return dest;
         }
 

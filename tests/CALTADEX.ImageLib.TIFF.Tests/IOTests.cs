@@ -27,6 +27,40 @@ namespace CALTADEX.ImageLib.TIFF.Tests
             Assert.Equal(MimeraHash.Verification.NotVerified, image.cyverification);
         }
 
+        [Theory]
+        [InlineData(8, 1)]
+        [InlineData(16, 250)]
+        public async Task Read_UndoesHorizontalDifferencingOfLzwStrips(int bits, int scale)
+        {
+            var pixels = new[] { 10, 250, 3, 3, 7, 6, 5, 4 }.Select(p => (ushort)(p * scale)).ToArray();
+            var diffs = pixels.Select((p, i) => (ushort)(i % 4 == 0 ? p : p - pixels[i - 1]));
+            var strip = bits == 8 ? diffs.Select(d => (byte)d).ToArray() : diffs.SelectMany(BitConverter.GetBytes).ToArray();
+            string path = TiffFile.Write(".tif", 42, false, TiffFile.Lzw(strip), (258, new[] { (ushort)bits }), (259, new ushort[] { 5 }), (317, new ushort[] { 2 }));
+            Assert.Equal(pixels, (await IO.read(path)).page[0].pixels);
+        }
+
+        [Fact]
+        public async Task Read_GivesEachValueOfARationalTag()
+        {
+            var page = (await IO.read(TiffFile.Write(".tif", 42, (282, new[] { 0.5, 2.0 })))).page[0];
+            Assert.Equal(new[] { 0.5, 2.0 }, page.metadata["282"]);
+        }
+
+        [Fact]
+        public async Task Read_GivesTheUndefinedValuesOfABigEndianFile()
+        {
+            var page = (await IO.read(TiffFile.Write(".tif", 42, true, null, (40000, (7, new byte[] { 1, 2, 3, 4, 5 }))))).page[0];
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, page.metadata["40000"]);
+        }
+
+        [Fact]
+        public async Task Read_TakesTextAndUndefinedValuesOfUpTo4BytesFromTheEntry()
+        {
+            var page = (await IO.read(TiffFile.Write(".tif", 42, (270, "AB"), (40000, (7, new byte[] { 1, 2 }))))).page[0];
+            Assert.Equal("AB", page.metadata["270"]);
+            Assert.Equal(new byte[] { 1, 2 }, page.metadata["40000"]);
+        }
+
         static Page MakePage(string name, int bits, int offset, int height = 70)
         {
             var page = new Page(name, 5, height, bits) { pixels = Enumerable.Range(0, 5 * height).Select(i => (ushort)((i * 150 + offset) % (1 << bits))).ToArray() };
@@ -59,6 +93,27 @@ namespace CALTADEX.ImageLib.TIFF.Tests
                 Assert.Equal("maker", read.page[p].metadata["271"]);
                 Assert.Equal(new[] { 0.5 }, read.page[p].metadata["282"]);
             }
+        }
+
+        [Fact]
+        public async Task Write_EndsTextWithNulAndPutsUpTo4BytesOfItInTheEntry()
+        {
+            string path = TempPath();
+            await IO.write(new Image("TIFF", path, new[] { MakePage("Channel 1", 8, 0) }, MimeraHash.Verification.NotVerified), path);
+            var bytes = File.ReadAllBytes(path);
+            Assert.True(bytes.AsSpan().IndexOf("maker\0"u8) > 0);
+            Assert.True(bytes.AsSpan().IndexOf((byte[])[16, 1, 2, 0, 4, 0, 0, 0, .. "N/A\0"u8]) > 0); // Model 272, ASCII, 4 bytes: the placeholder
+            Assert.Equal("N/A", (await IO.read(path)).page[0].metadata["272"]);
+        }
+
+        [Fact]
+        public async Task Write_ReadsBackARationalWhoseDenominatorPasses2To31()
+        {
+            var page = MakePage("Channel 1", 8, 0);
+            page.metadata["282"] = new[] { 3e-4 }; // 1000000 / 3333333333
+            string path = TempPath();
+            await IO.write(new Image("TIFF", path, new[] { page }, MimeraHash.Verification.NotVerified), path);
+            Assert.Equal(3e-4, ((double[])(await IO.read(path)).page[0].metadata["282"])[0], 12);
         }
 
         [Fact]
