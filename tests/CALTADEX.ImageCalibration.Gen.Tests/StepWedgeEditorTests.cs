@@ -59,4 +59,13 @@ public class StepWedgeEditorTests
         Assert.Equal(left, s.Wedges.Select(w => w.Name));
         Assert.Equal(-1, s.SelectedWedgeIndex);
     }
+
+    [Fact]
+    public void DeletingWhileEditingEndsTheEdit()
+    {
+        var s = Reducer.Apply(Reducer.Apply(Two(), new ActionSelectWedge(1)), new ActionDeleteWedge(0));
+        Assert.Equal(["B"], s.Wedges.Select(w => w.Name));
+        Assert.Null(s.ActiveWedge);
+        Assert.True(s.NotEditing);
+    }
 }

@@ -44,8 +44,9 @@ namespace CALTADEX.ImageCalibration.Gen {
                     }
                 }
                 catch (Exception ex) {
-                    // If the read itself fails, ImagePath stays unset, so the report and export
-                    // branches are skipped and the window opens with defaults.
+                    // If the read or the calibration parse fails, ImagePath is cleared, so the report
+                    // and export branches are skipped and the window opens with defaults.
+                    genState = genState with { ImagePath = null };
                     MessageBox.Show("Failed to read calibration file " + remainingArgs[0] + "\n" + ex.Message, "Load Calibration", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }

@@ -180,7 +180,8 @@ namespace CALTADEX.ImageCalibration.Gen {
             var encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(rtb));
             // XImage.FromFile reads the PNG back from this path when it is placed on the page.
-            var imgFileName = Path.GetTempFileName() + ".png";
+            var tempFileName = Path.GetTempFileName();
+            var imgFileName = tempFileName + ".png";
             using (Stream stream = File.Create(imgFileName)) {
                 encoder.Save(stream);
             }
@@ -192,6 +193,10 @@ namespace CALTADEX.ImageCalibration.Gen {
             // it is 315×742, so the image scales by 0.315 to 315×315.
             var centeredRect = centerRectInRect(new XRect(250,100, page.Width - 280, page.Height - 100), rendererRect);
             gfx.DrawImage(XImage.FromFile(imgFileName), centeredRect);
+            // The image is read in by now, so both temp files (the empty one made for the name, and
+            // the PNG) can go.
+            File.Delete(imgFileName);
+            File.Delete(tempFileName);
 
             return doc;
         }

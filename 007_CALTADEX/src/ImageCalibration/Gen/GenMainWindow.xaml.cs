@@ -300,7 +300,8 @@ public partial class GenMainWindow : Window {
 
   void SaveCalFile(string filename) {
     // The calibration is stored as JSON inside the image file itself; no separate data file is
-    // written.
+    // written. With no image open there is nothing to write to.
+    if (DerivedDataContext?.ImageMemory == null) return;
     DerivedDataContext.ImageMemory.JSONElement = store.State.Calibration.ToJSON();
     ImageIO.write(DerivedDataContext.ImageMemory, filename);
   }
@@ -349,7 +350,8 @@ public partial class GenMainWindow : Window {
   async void onAutoFit(object sender, RoutedEventArgs e) {
     var prev = DataContext as DerivedContext;
     var prevState = store.State;
-    var mem = prev.ImageMemory;
+    var mem = prev?.ImageMemory;
+    if (mem == null) return;
     var curveType = await CurveApplication.BestFit(prevState.Calibration.Application.Select(x => mem.GetPixelValueS(x.X, x.Y)).ToArray(), prevState.Calibration.Map.Steps,
       prevState.Calibration.IntersectOrigin, mem.BytesPerPixel * 8);
     // The fitted type is dispatched like a manual pick but is not pushed onto the undo list.

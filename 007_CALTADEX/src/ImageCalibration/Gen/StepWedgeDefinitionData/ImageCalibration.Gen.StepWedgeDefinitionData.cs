@@ -67,7 +67,8 @@ internal static class Reducer
                     Wedges = s.Wedges
                         .Where((w, i) => i != a.Index)
                         .ToArray(),
-                    SelectedWedgeIndex = -1
+                    SelectedWedgeIndex = -1,
+                    ActiveWedge = null
                 },
             ActionApplyEdits a =>
                 s with
