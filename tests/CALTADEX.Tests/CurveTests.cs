@@ -53,6 +53,10 @@ public class CurveTests
         Assert.Equal(256, app.LUT.Length);
         Assert.Equal(1.0, app.R2, 3);
         Assert.Equal(0, app.LUT[0], 0.05);
+        // Each sampled grey goes through the fit's own rewrite, log10((255 - g)/255).
+        var greys = Points.Select(p => Wedge(true).GetPixelValueS(p)).ToArray();
+        var fit = CurveApplication.Fitter(greys, Od5.Steps, CurveApplication.throughZero(false, (int)CurveType.LogLinear), 8);
+        foreach (var g in greys) Assert.Equal(fit.Prediction(Math.Log10((255 - g) / 255)), app.LUT[(int)g], 9);
     }
 
     [Theory]

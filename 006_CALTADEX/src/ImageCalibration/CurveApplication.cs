@@ -108,10 +108,11 @@ public record CurveApplication(double[] LUT, double R2)
 		CCurveFit fitter = Fitter(appyL, wedge.Steps, throughZero(intersectOrigin, (int)curveType), sourceMemory.BytesPerPixel* 8);
 
         int MAXGREYLEVEL = sourceMemory.Depth == ImageMemoryDepth.EightBit ? 256 : 65536;
-        // The table index is the grey level. Log curve types put each index through log10((N -
-        // x)/N) before prediction, so x = 0 maps to log10(1) = 0.
+        // The table index is the grey level. Log curve types put each index through the fit's own
+        // rewrite, log10((M - x)/M) with M = N - 1 and x clamped to M - 1, so x = 0 maps to 0.
+        int nMaxGreyValue = m_nCountLookupPoints - 1;
         var values = curveType == CurveType.LogLinearTrans || curveType == CurveType.LogLinear || curveType == CurveType.LogQuadratic
-            ? Enumerable.Range(0, MAXGREYLEVEL).Select(x => fitter.Prediction(Math.Log10((double)(m_nCountLookupPoints - x) / (double)m_nCountLookupPoints))).ToArray()
+            ? Enumerable.Range(0, MAXGREYLEVEL).Select(x => fitter.Prediction(Math.Log10((double)(nMaxGreyValue - Math.Min(x, nMaxGreyValue - 1)) / (double)nMaxGreyValue))).ToArray()
             : Enumerable.Range(0, sourceMemory.Depth == ImageMemoryDepth.EightBit ? 256 : 65536).Select(x => fitter.Prediction(x)).ToArray();
 
 		return new CurveApplication(
