@@ -44,9 +44,11 @@ namespace CALTADEX.ImageCalibration.Gen {
                     }
                 }
                 catch (Exception ex) {
-                    // If the read or the calibration parse fails, ImagePath is cleared, so the report
-                    // and export branches are skipped and the window opens with defaults.
-                    genState = genState with { ImagePath = null };
+                    // If the read itself fails, ImagePath stays unset, so the report and export
+                    // branches are skipped and the window opens with defaults. If only the
+                    // calibration fails to parse, ImagePath is cleared for a report, which is then
+                    // not made from the default calibration instead of the file's.
+                    if (Array.IndexOf(remainingArgs, "--report") > -1) genState = genState with { ImagePath = null };
                     MessageBox.Show("Failed to read calibration file " + remainingArgs[0] + "\n" + ex.Message, "Load Calibration", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
