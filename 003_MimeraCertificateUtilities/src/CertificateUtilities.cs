@@ -11,8 +11,8 @@ namespace Mimera.Certificate.Utilities
     public static class CertificateUtilities
     {
         /// <summary>
-        /// Serial number given to every issuer-signed certificate made here. All of them share it,
-        /// so issuer plus serial does not tell them apart.
+        /// Start of the serial number of every issuer-signed certificate made here. Eight random
+        /// bytes follow it, so issuer plus serial tells the certificates apart.
         /// </summary>
         public static readonly byte[] SecurityServerCertificateSerialNumber = new byte[] { 0x43, 0x79, 0x74, 0x69, 0x76, 0x61, 0x53, 0x65, 0x63 };
 
@@ -122,25 +122,28 @@ namespace Mimera.Certificate.Utilities
                 if (issuer.NotAfter < validTo)
                     validTo = issuer.NotAfter;
                 // The issuer must carry its private key, because it signs this certificate.
-                cert = request.Create(issuer, validFrom, validTo, SecurityServerCertificateSerialNumber);
+                cert = CreateSignedByIssuer(request, issuer, validFrom, validTo, [.. SecurityServerCertificateSerialNumber, .. RandomNumberGenerator.GetBytes(8)]);
 
                 if (OperatingSystem.IsWindows()) cert.FriendlyName = certificateName;
 
+                // attach the private key, exportable or not
+                if (keyType == DigitalSignatureType.RSA)
+                {
+                    string friendlyName = cert.FriendlyName;
+                    // CopyWithPrivateKey returns a new instance, so the friendly name is
+                    // carried over by hand.
+                    cert = cert.CopyWithPrivateKey(rsa);                        
+                    if (OperatingSystem.IsWindows()) cert.FriendlyName = friendlyName;
+                }
+                else
+                {
+                    cert = cert.CopyWithPrivateKey(ecc);
+                    if (OperatingSystem.IsWindows()) cert.FriendlyName = certificateName;
+                }
+
                 // ensure the private key is regenerated in the certificate
                 if (exportable)
-                {
-                    if (keyType == DigitalSignatureType.RSA)
-                    {
-                        string friendlyName = cert.FriendlyName;
-                        // CopyWithPrivateKey returns a new instance, so the friendly name is
-                        // carried over by hand.
-                        cert = cert.CopyWithPrivateKey(rsa);                        
-                        if (OperatingSystem.IsWindows()) cert.FriendlyName = friendlyName;
-                    }
-                    else
-                        cert = cert.CopyWithPrivateKey(ecc);
                     cert = new X509Certificate2(cert.Export(X509ContentType.Pfx, (String)null), (String)null, X509KeyStorageFlags.Exportable);
-                }
                 else
                     cert = new X509Certificate2(cert.Export(X509ContentType.Pfx));
 
@@ -240,23 +243,26 @@ namespace Mimera.Certificate.Utilities
                     validFrom = issuer.NotBefore;
                 if (issuer.NotAfter < validTo)
                     validTo = issuer.NotAfter;
-                cert = request.Create(issuer, validFrom, validTo, SecurityServerCertificateSerialNumber);
+                cert = CreateSignedByIssuer(request, issuer, validFrom, validTo, [.. SecurityServerCertificateSerialNumber, .. RandomNumberGenerator.GetBytes(8)]);
 
                 if (OperatingSystem.IsWindows()) cert.FriendlyName = certificateName;
 
+                // attach the private key, exportable or not
+                if (keyType == DigitalSignatureType.RSA)
+                {
+                    string friendlyName = cert.FriendlyName;
+                    cert = cert.CopyWithPrivateKey(rsa);
+                    if (OperatingSystem.IsWindows()) cert.FriendlyName = friendlyName;
+                }
+                else
+                {
+                    cert = cert.CopyWithPrivateKey(ecc);
+                    if (OperatingSystem.IsWindows()) cert.FriendlyName = certificateName;
+                }
+
                 // ensure the private key is regenerated in the certificate
                 if (exportable)
-                {
-                    if (keyType == DigitalSignatureType.RSA)
-                    {
-                        string friendlyName = cert.FriendlyName;
-                        cert = cert.CopyWithPrivateKey(rsa);
-                        if (OperatingSystem.IsWindows()) cert.FriendlyName = friendlyName;
-                    }
-                    else
-                        cert = cert.CopyWithPrivateKey(ecc);
                     cert = new X509Certificate2(cert.Export(X509ContentType.Pfx, (String)null), (String)null, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
-                }
                 else
                     cert = new X509Certificate2(cert.Export(X509ContentType.Pfx));
 
@@ -291,6 +297,26 @@ namespace Mimera.Certificate.Utilities
             }
 
             return request;
+        }
+
+
+        /// <summary>
+        /// Create with an issuer certificate needs the issuer's key algorithm to match the request's.
+        /// A mixed pair (an ECDSA key under an RSA issuer, or the reverse) is signed through a
+        /// signature generator over the issuer's private key, with PKCS#1 padding for an RSA issuer
+        /// as in CreateCertificateRequest.
+        /// </summary>
+        private static X509Certificate2 CreateSignedByIssuer(CertificateRequest request, X509Certificate2 issuer, DateTimeOffset validFrom, DateTimeOffset validTo, byte[] serialNumber)
+        {
+            if (issuer.PublicKey.Oid.Value == request.PublicKey.Oid.Value)
+                return request.Create(issuer, validFrom, validTo, serialNumber);
+
+            using (RSA issuerRsa = issuer.GetRSAPrivateKey())
+            using (ECDsa issuerEcc = issuer.GetECDsaPrivateKey())
+            {
+                var generator = issuerRsa != null ? X509SignatureGenerator.CreateForRSA(issuerRsa, RSASignaturePadding.Pkcs1) : X509SignatureGenerator.CreateForECDsa(issuerEcc);
+                return request.Create(issuer.SubjectName, generator, validFrom, validTo, serialNumber);
+            }
         }
 
 

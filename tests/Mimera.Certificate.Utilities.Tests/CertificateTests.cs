@@ -51,6 +51,44 @@ namespace Mimera.Certificate.Utilities.Tests
         }
 
         [Fact]
+        public void IssuerSignedCertificatesKeepTheirKeyWhenNotExportable()
+        {
+            var root = CertificateUtilities.CreateRootCertificate("Test Root", InOneYear, DigitalSignatureType.ECDSA);
+
+            Assert.True(CertificateUtilities.CreateIntermediateCertificate(root, "Test Intermediate", InOneYear, DigitalSignatureType.ECDSA, false).HasPrivateKey);
+            Assert.True(CertificateUtilities.CreateSslCertificate(root, "Test SSL", InOneYear, DigitalSignatureType.ECDSA, false).HasPrivateKey);
+        }
+
+        [Fact]
+        public void CertificatesFromOneIssuerGetDifferentSerials()
+        {
+            var root = CertificateUtilities.CreateRootCertificate("Test Root", InOneYear, DigitalSignatureType.ECDSA);
+            var certs = new[]
+            {
+                CertificateUtilities.CreateIntermediateCertificate(root, "Test Intermediate", InOneYear, DigitalSignatureType.ECDSA),
+                CertificateUtilities.CreateSslCertificate(root, "Test SSL", InOneYear, DigitalSignatureType.ECDSA),
+                CertificateUtilities.CreateSslCertificate(root, "Test SSL", InOneYear, DigitalSignatureType.ECDSA)
+            };
+
+            Assert.Equal(certs.Length, certs.Select(c => c.SerialNumber).Distinct().Count());
+        }
+
+        [Fact]
+        public void EcdsaCertificatesAreSignedByAnRsaRoot()
+        {
+            var root = CertificateUtilities.CreateRootCertificate("Test Root", InOneYear);
+            var intermediate = CertificateUtilities.CreateIntermediateCertificate(root, "Test Intermediate", InOneYear, DigitalSignatureType.ECDSA);
+            var ssl = CertificateUtilities.CreateSslCertificate(root, "Test SSL", InOneYear, DigitalSignatureType.ECDSA);
+
+            foreach (var cert in new[] { intermediate, ssl })
+            {
+                Assert.Equal(root.Subject, cert.Issuer);
+                Assert.True(cert.HasPrivateKey);
+                Assert.NotNull(cert.GetECDsaPublicKey());
+            }
+        }
+
+        [Fact]
         public void SslCertificatesCarryServerAndClientUsageAndLocalNames()
         {
             var selfSigned = CertificateUtilities.CreateSslCertificate(InOneYear, DigitalSignatureType.ECDSA);
