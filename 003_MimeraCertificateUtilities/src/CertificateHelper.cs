@@ -72,7 +72,7 @@ namespace Mimera.Certificate.Utilities
         /// </summary>
         public static X509Certificate2 GetIssuerCertificate(X509Certificate2 cert)
         {
-            X509Chain chain = new X509Chain
+            using X509Chain chain = new X509Chain
             {
                 ChainPolicy =
                 {
@@ -97,7 +97,7 @@ namespace Mimera.Certificate.Utilities
         {
             try
             {
-                X509Store store = new X509Store(storeName, storeLocation);
+                using X509Store store = new X509Store(storeName, storeLocation);
                 store.Open(OpenFlags.OpenExistingOnly);
 
                 foreach (var cert in store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false))
@@ -122,14 +122,14 @@ namespace Mimera.Certificate.Utilities
             {
                 foreach (StoreLocation storeLocation in Enum.GetValues(typeof(StoreLocation)))
                 {
-                    X509Store store = OpenStore(storeLocation, StoreName.My);
+                    using X509Store store = OpenStore(storeLocation, StoreName.My);
                     if (store != null)
                         foreach (var cert in store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false))
                             return cert;
 
-                    store = OpenStore(storeLocation, StoreName.Root);
-                    if (store != null)
-                        foreach (var cert in store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false))
+                    using X509Store rootStore = OpenStore(storeLocation, StoreName.Root);
+                    if (rootStore != null)
+                        foreach (var cert in rootStore.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false))
                             return cert;
                 }
                 return null;
@@ -215,7 +215,7 @@ namespace Mimera.Certificate.Utilities
         {
             errorString = "";
 
-            X509Chain chain = new X509Chain();
+            using X509Chain chain = new X509Chain();
             if(ignoreRevocationIssues)
                 chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck; 
 
