@@ -323,14 +323,12 @@ namespace CALTADEX.GxP.Server {
                 // The server reference is cleared after any failure, so a partly started server is
                 // not treated as running.
                 AppState.server = null;
-                if (err is System.Net.HttpListenerException hle) {
-                    // Access is denied.
-                    if (hle.ErrorCode == 5) {
-                        ServerTroubleshooter.Show(state.serverConfig.https, state.serverConfig.port, Application.Current.MainWindow);
-                    }
+                // Access is denied.
+                if (err is System.Net.HttpListenerException hle && hle.ErrorCode == 5) {
+                    ServerTroubleshooter.Show(state.serverConfig.https, state.serverConfig.port, Application.Current.MainWindow);
                 }
                 else {
-                    // HttpListener errors other than access denied show no message.
+                    // Any other failure, such as a port already in use, shows its message.
                     MessageBox.Show(err.Message, "Server Startup Failed");
                 }
             }
