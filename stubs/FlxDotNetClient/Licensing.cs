@@ -1,5 +1,5 @@
 // STAND-IN for the FlexNet Embedded .NET client SDK (FlxDotNetClient), which no package registry
-// serves. It is written only from the calls that 004_FlexNetEmbeddedGateway makes, with the names
+// serves. It is written only from the calls that FlexNetEmbeddedGateway makes, with the names
 // as that code calls them. It is a LICENCE STAND-IN and always refuses: trusted storage never holds
 // a licence, acquisition counts are empty, and a capability response is never read or applied,
 // because no producer's signature can be checked here. It does real work only where no licence is
