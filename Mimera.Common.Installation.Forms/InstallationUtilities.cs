@@ -61,7 +61,7 @@ namespace Mimera.Common.Installation.Forms
 
         public static DialogResult ShowMessage (string message, string mainWindowTitle, MessageBoxButtons messageBoxButtons, MessageBoxIcon icon, MessageBoxDefaultButton defaultButton)
         {
-            return ShowMessage ((IWin32Window)null, message, mainWindowTitle, messageBoxButtons, icon, defaultButton);
+            return ShowMessage (null, message, mainWindowTitle, messageBoxButtons, icon, defaultButton);
         }
 
         public static IWin32Window GetInstalledWindowHandle (string mainWindowTitle)
