@@ -194,11 +194,11 @@ namespace Mimera.Common.Installation.Forms.Layout.Buttons
                 // defaults to Color.Empty, so by default there is none.
                 if (DisabledBorderColor != Color.Empty)
                 {
-                    using (Pen redPen = new Pen(DisabledBorderColor, 1))
+                    using (Pen borderPen = new Pen(DisabledBorderColor, 1))
                     {
                         // Width - 1 and Height - 1 keep the 1-pixel pen inside the control; a
                         // 100x30 button gets a rectangle from (0,0) to (99,29).
-                        pevent.Graphics.DrawRectangle(redPen, 0, 0, this.Width - 1, this.Height - 1);
+                        pevent.Graphics.DrawRectangle(borderPen, 0, 0, this.Width - 1, this.Height - 1);
                     }
                 }
                 // HidePrefix shows an ampersand as written instead of underlining the next
