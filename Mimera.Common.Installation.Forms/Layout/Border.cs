@@ -68,7 +68,7 @@ namespace Mimera.Common.Installation.Forms.Layout
 			// Buttons are laid out from the right edge in steps of their width. With a 400 pixel
 			// form and 34 pixel buttons, close sits at 366, maximize at 332 and minimize at 298,
 			// and the title is cut to 297 pixels. Hidden buttons keep their slot.
-			frm.SizeChanged += (e, f) =>
+			frm.SizeChanged += (sender, e) =>
 			{
 				Width = frm.Width;
 				ClosePictureBox.Location = new Point(Width - ClosePictureBox.Width, 0);
@@ -364,13 +364,13 @@ namespace Mimera.Common.Installation.Forms.Layout
 					case ResizeType.BottomRight:
 						// Each axis is checked alone: an axis falling below the minimum keeps its
 						// current size while the other still follows the cursor.
-						var w =_frm.Width + (e.X - _mousedownLocation.X);
-						var h = _frm.Height + ( e.Y - _mousedownLocation.Y);
-						if (h < Miniumsize.Height)
-							h = _frm.Height;
-						if (w < Miniumsize.Width)
-							w = _frm.Width;
-						_frm.Size = new Size(w, h);
+						var newWidth =_frm.Width + (e.X - _mousedownLocation.X);
+						var newHeight = _frm.Height + ( e.Y - _mousedownLocation.Y);
+						if (newHeight < Miniumsize.Height)
+							newHeight = _frm.Height;
+						if (newWidth < Miniumsize.Width)
+							newWidth = _frm.Width;
+						_frm.Size = new Size(newWidth, newHeight);
 						_mousedownLocation = e.Location;
 						break;
 					case ResizeType.Bottom:
