@@ -72,15 +72,15 @@ namespace Mimera.Common.Installation.Forms.Layout
         public static Color ConvertRgba2Rgb(Color rgbaColor, Color bgColor)
         {
             // Blend each channel with the background by the alpha of the foreground.
-            var a = System.Convert.ToSingle(rgbaColor.A) / 255;
+            var alpha = System.Convert.ToSingle(rgbaColor.A) / 255;
 
             // Each channel is a weighted mean: alpha 0 gives the background, alpha 255 the
             // foreground. Convert.ToInt32 rounds to the nearest integer, with ties going to even.
-            // HeaderForeColor over HeaderBackColor has a = 0.8, so red is 0.2 * 21 + 0.8 * 255 =
+            // HeaderForeColor over HeaderBackColor has alpha = 0.8, so red is 0.2 * 21 + 0.8 * 255 =
             // 208.2, giving 208; green and blue come to 212 and 215.
-            var fgRed   = LimitToRange(System.Convert.ToInt32((1 - a) * bgColor.R + a * rgbaColor.R), 0, 255);
-            var fgGreen = LimitToRange(System.Convert.ToInt32((1 - a) * bgColor.G + a * rgbaColor.G), 0, 255);
-            var fgBlue  = LimitToRange(System.Convert.ToInt32((1 - a) * bgColor.B + a * rgbaColor.B), 0, 255);
+            var fgRed   = LimitToRange(System.Convert.ToInt32((1 - alpha) * bgColor.R + alpha * rgbaColor.R), 0, 255);
+            var fgGreen = LimitToRange(System.Convert.ToInt32((1 - alpha) * bgColor.G + alpha * rgbaColor.G), 0, 255);
+            var fgBlue  = LimitToRange(System.Convert.ToInt32((1 - alpha) * bgColor.B + alpha * rgbaColor.B), 0, 255);
 
             // The result is always opaque; the background's own alpha is ignored.
             return Color.FromArgb(fgRed, fgGreen, fgBlue);
