@@ -181,7 +181,7 @@ namespace Mimera.Common.Installation.Forms
       this.Controls.Add(this.txtPassword);
       this.Name = "CredentialControl";
       this.Size = new System.Drawing.Size(418, 231);
-      this.Load += new System.EventHandler(this.PasswordControl_Load);
+      this.Load += new System.EventHandler(this.CredentialControl_Load);
       ((System.ComponentModel.ISupportInitialize)(this.pictureBoxSeeUserName)).EndInit();
       ((System.ComponentModel.ISupportInitialize)(this.pictureBoxSeePassword)).EndInit();
       this.ResumeLayout(false);

@@ -254,7 +254,7 @@ namespace Mimera.Common.Installation.Forms
       }
     }
 
-    private void PasswordControl_Load(object sender, EventArgs e)
+    private void CredentialControl_Load(object sender, EventArgs e)
     {
       // The image list holds a single eye image, which both icons share.
       this.pictureBoxSeeUserName.Image = imageList1.Images[0];
