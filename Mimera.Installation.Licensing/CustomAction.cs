@@ -901,10 +901,10 @@ namespace Mimera.Installation.Licensing
             if (!CheckDotNetVersion(hInstall, productCode))
             {
                 // Abort installation
-                string remove = MsiGetProperty(hInstall, "INSTALLMODE", productCode);
+                string installMode = MsiGetProperty(hInstall, "INSTALLMODE", productCode);
                 // The comparison ignores case, as the mode table's does. Any other mode on a failed
                 // runtime check is set to the abort mode, both as a property and in the data file.
-                if (!remove.Equals(InstallationRemoveMode, StringComparison.InvariantCultureIgnoreCase))
+                if (!installMode.Equals(InstallationRemoveMode, StringComparison.InvariantCultureIgnoreCase))
                 {
                     MsiHelper.SetProperty(hInstall, "INSTALLMODE", InstallationModeAbort, GetMsiCustomActionDataFileName(productCode));
                 }
