@@ -173,14 +173,14 @@ namespace Mimera.Installation.Licensing
             mInstallationReportHandler.InitializeReport(InstallationHandler.GetLogsFolder(mLogFolderName), " " + productName, reportFileName);
             mInstallationReportHandler.CreateFileReport(installDir, PathsToSearch, false, true, true, null);
             string IntegrityCheckPackage = "Install_fneLicenseUtility.chf";
-            List<string> directoriesIgnoredInIntegrityCheck = new List<string>();
-            // The Bin folder is passed as ignored in the integrity check, although its files are
+            List<string> foldersToCompareTo = new List<string>();
+            // The Bin folder is the folder the integrity check compares, and its files are also
             // listed in the file report above.
-            directoriesIgnoredInIntegrityCheck.Add(Path.Combine(installDir, @"License Utility\Bin"));
+            foldersToCompareTo.Add(Path.Combine(installDir, @"License Utility\Bin"));
             // FullName turns the combined path into an absolute, normalized path before it is
             // handed to the check.
             string integrityCheckPackagePath = new FileInfo(Path.Combine(installDir, @"License Utility", IntegrityCheckPackage)).FullName;
-            Common.Installation.IntegrityCheck.CheckFilesResult checkFilesResult = CustomAction.VerifyInstallationIntegrityCheck(hInstall, mFNELicenseUtilityToolProductCode, integrityCheckPackagePath, directoriesIgnoredInIntegrityCheck, IntegrityCheckPackage);
+            Common.Installation.IntegrityCheck.CheckFilesResult checkFilesResult = CustomAction.VerifyInstallationIntegrityCheck(hInstall, mFNELicenseUtilityToolProductCode, integrityCheckPackagePath, foldersToCompareTo, IntegrityCheckPackage);
             // This always returns 0, so files that differ or are missing never fail the install.
             // They only reach the report, the MSI log and the dialog.
             ReportIntegrityCheckResult(hInstall, mFNELicenseUtilityToolProductCode, checkFilesResult, mLogFolderName);
