@@ -1,8 +1,8 @@
 /*
  * Stand-in for the Windows Installer session API (msi.dll), which cannot be had off Windows.
  * Built with gcc into libmsi.so (see msi.targets); Mono loads it for [DllImport("msi.dll")].
- * Only the functions that MsiHelper (009) and InstallationUtilities (001) call, plus
- * MsiOpenPackage for the host's part:
+ * Only the functions that MsiHelper (Mimera.Common.Installation) and InstallationUtilities
+ * (Mimera.Common.Installation.Forms) call, plus MsiOpenPackage for the host's part:
  *  - a "package" is a plain text file of session properties, one NAME=VALUE a line
  *    (UTF-8, '#' starts a comment line); MsiOpenPackage opens a session over it;
  *  - MsiGetProperty/MsiSetProperty read and change the session's properties in memory;
