@@ -93,7 +93,7 @@ namespace Mimera.Common.Installation
         public static int SetProperty(IntPtr hInstall, string propName, string value, string dataFileName)
         {
             int result = MsiSetProperty(hInstall, propName, value);
-            if (result != 0)
+            if (result != ErrorSuccess)
             {
                 LogFile.Out("ERROR: MsiSetProperty(" + propName + ") returned " + result, LogFile.DebugLineType.Error);
             }
