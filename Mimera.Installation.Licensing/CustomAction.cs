@@ -74,8 +74,8 @@ namespace Mimera.Installation.Licensing
 
             if (!string.IsNullOrEmpty(msiLogFileLocation))
             {
-                var dirInfo = new FileInfo(msiLogFileLocation);
-                LogFile.LogDirectory = dirInfo.DirectoryName;
+                var logFileInfo = new FileInfo(msiLogFileLocation);
+                LogFile.LogDirectory = logFileInfo.DirectoryName;
                 LogFile.SetLogFileName(msiLogFileLocation);
             }
             else
