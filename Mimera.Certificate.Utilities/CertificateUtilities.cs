@@ -276,16 +276,16 @@ namespace Mimera.Certificate.Utilities
 
 
         /// <summary>
-        /// The parameter named rsa selects the algorithm: RSA 4096 with SHA-256 and PKCS#1, or
+        /// keyType selects the algorithm: RSA 4096 with SHA-256 and PKCS#1, or
         /// otherwise ECDsa with its default curve. The key is reachable only through the request.
         /// </summary>
-        private static CertificateRequest CreateCertificateRequest(string certificateName, DigitalSignatureType rsa)
+        private static CertificateRequest CreateCertificateRequest(string certificateName, DigitalSignatureType keyType)
         {
             CertificateRequest request;
             
             RSA rsaKey = null;
             ECDsa ecc = null;
-            if (rsa == DigitalSignatureType.RSA)
+            if (keyType == DigitalSignatureType.RSA)
             {
                 rsaKey = RSA.Create(4096);
                 request = new CertificateRequest("CN = " + certificateName, rsaKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
