@@ -172,8 +172,7 @@ namespace Mimera.Certificate.Utilities
         {
             try
             {
-                var publicCert = new X509Certificate2(cert.Export(X509ContentType.Cert));
-                return publicCert;
+                return new X509Certificate2(cert.Export(X509ContentType.Cert));
             }
             catch (Exception ex)
             {
