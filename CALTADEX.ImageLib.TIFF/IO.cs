@@ -113,12 +113,12 @@ namespace CALTADEX.ImageLib.TIFF
         // metadata, we return null and they'll get exposed as Page.metadata
         private static Azure.Image.Processing.ImageInfoSapphire parseAzureMetadata(Page page, Tag[] tags)
         {
-            bool isSapphire = page.metadata.ContainsKey("40092");
-            if(!isSapphire)
+            bool isAzureImage = page.metadata.ContainsKey("40092");
+            if(!isAzureImage)
                 return null;
             bool isAzureOrSapphire = !page.metadata.TryGetValue("305", out var softwareNameObj) || softwareNameObj as string == "Sapphire";
-            var postscriptPointCaptures = page.metadata.TryGetValue("305", out var anotherSoftwareNameObj) && anotherSoftwareNameObj as string == "Azure Imaging Systems";
-            if (isAzureOrSapphire || postscriptPointCaptures)
+            var isAzureImagingSystems = page.metadata.TryGetValue("305", out var anotherSoftwareNameObj) && anotherSoftwareNameObj as string == "Azure Imaging Systems";
+            if (isAzureOrSapphire || isAzureImagingSystems)
             {
                 var tag = Tag.find(tags, TagID.AzureImageInfo);
                 if (isAzureOrSapphire)
