@@ -197,7 +197,7 @@ namespace CALTADEX.ImageLib.TIFF
             byte byteOrderMark = (byte)(BitConverter.GetBytes((ushort)1)[0] == 1 ? 'I' : 'M');
             await dest.WriteAsync(new byte[] { byteOrderMark, byteOrderMark });
             await writeUInt16(42); // TIFF version number
-            long firstOFDMarkerPos = dest.Position; // we return to this location to substitute the correct offset once we know it
+            long firstIFDMarkerPos = dest.Position; // we return to this location to substitute the correct offset once we know it
             await writeUInt32(0);
             deferredWrites = new List<DeferredWrite>();
             var pageLocations = image.page.Select(_ => new StripInfo()).ToArray();
@@ -247,7 +247,7 @@ namespace CALTADEX.ImageLib.TIFF
             }
             // write the IFDs
             long startOfIFDs = dest.Position;
-            dest.Position = firstOFDMarkerPos;
+            dest.Position = firstIFDMarkerPos;
             await writeUInt32((uint)startOfIFDs);
             dest.Position = startOfIFDs;
             object meta;
