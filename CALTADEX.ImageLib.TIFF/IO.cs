@@ -444,7 +444,7 @@ namespace CALTADEX.ImageLib.TIFF
             return (totalBitsRequiredByExtraSamples + 7) / 8;
         }
 
-        private static readonly TiffType[] tagTypesEncodableInCountField = { TiffType.dword, TiffType.word, TiffType.@byte, TiffType.signedshort, TiffType.signedbyte, TiffType.ascii, TiffType.undefine };
+        private static readonly TiffType[] tagTypesEncodableInOffsetField = { TiffType.dword, TiffType.word, TiffType.@byte, TiffType.signedshort, TiffType.signedbyte, TiffType.ascii, TiffType.undefine };
 
         private struct TiffTag
         {
@@ -545,7 +545,7 @@ namespace CALTADEX.ImageLib.TIFF
                 else
                 {
                     int byteCount = TiffTypeSize.forType(pt.type) * pt.count;
-                    bool inOffset = byteCount <= 4 && tagTypesEncodableInCountField.Contains(pt.type);
+                    bool inOffset = byteCount <= 4 && tagTypesEncodableInOffsetField.Contains(pt.type);
                     uint offsetAsInt = byteOrder.ToUInt32(pt.offset, 0);
                     byte[] data = inOffset ? pt.offset[..byteCount] : await getBytesAt(stream, offsetAsInt, byteCount);
                     tags.Add(new Tag(pt.id, tagValueFromBytes(byteOrder, pt, data)));
