@@ -488,24 +488,24 @@ namespace CALTADEX.ImageLib.TIFF
                 case TiffType.ascii:
                     return Encoding.ASCII.GetString(bytes, 0, bytes.Last() == 0 ? bytes.Length - 1 : bytes.Length);
                 case TiffType.word:
-                    var ret1 = new ushort[t.count];
+                    var words = new ushort[t.count];
                     for (int i = 0; i < t.count; i++)
-                        ret1[i] = byteOrder.ToUInt16(bytes, i * 2);
-                    return ret1;
+                        words[i] = byteOrder.ToUInt16(bytes, i * 2);
+                    return words;
                 case TiffType.dword:
-                    var ret2 = new uint[t.count];
+                    var dwords = new uint[t.count];
                     for (int i = 0; i < t.count; i++)
-                        ret2[i] = byteOrder.ToUInt32(bytes, i * 4);
-                    return ret2;
+                        dwords[i] = byteOrder.ToUInt32(bytes, i * 4);
+                    return dwords;
                 case TiffType.rational:
-                    var ret3 = new double[t.count];
+                    var rationals = new double[t.count];
                     for(int i = 0; i < t.count; i++)
                     {
                         var numerator = byteOrder.ToUInt32(bytes, i*8);
                         var divisor = byteOrder.ToUInt32(bytes, i*8 + 4);
-                        ret3[i] = numerator / (double)(divisor);
+                        rationals[i] = numerator / (double)(divisor);
                     }
-                    return ret3;
+                    return rationals;
                 case TiffType.undefine:
                     return bytes;
             }
