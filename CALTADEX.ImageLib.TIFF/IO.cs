@@ -479,7 +479,7 @@ namespace CALTADEX.ImageLib.TIFF
                 case TiffType.@byte:
                     if (t.id == 700)
                         return parseXML(bytes);
-                    if (t.id == 40092)
+                    if (t.id == (uint)TagID.AzureImageInfo)
                         return bytes;
                     if(t.id > 40090 && t.id < 40096)
                         return Encoding.UTF8.GetString(bytes);
@@ -535,7 +535,7 @@ namespace CALTADEX.ImageLib.TIFF
             var tags = new List<Tag>();
             foreach (var pt in pending.Where(p => p.count != 0))
             {
-                if (pt.id == 36864 && pt.count == 1)
+                if (pt.id == (uint)TagID.MelanieOD && pt.count == 1)
                 {
                     // a single-entry Melanie OD tag holds data that runs up to the end of the file
                     int melanieByteCount = (int)(stream.Length - byteOrder.ToUInt32(pt.offset, 0));
@@ -552,7 +552,7 @@ namespace CALTADEX.ImageLib.TIFF
                     // remember where the hash tag's data was in case we want to overwrite
                     // this part of the file. Simpler than saving off the whole
                     // buffer and then indexing the tags by file offset.
-                    if (pt.id == 65280)
+                    if (pt.id == (uint)TagID.MimeraHash)
                         tags.Add(new Tag(TagID.MimeraHashLocation, offsetAsInt));
                 }
             }
