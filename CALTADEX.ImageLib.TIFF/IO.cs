@@ -613,10 +613,10 @@ namespace CALTADEX.ImageLib.TIFF
                 var dataReader = compr(stream);
                 while (decompressedBytes < lengthTotal)
                 {
-                    int sliceSize = (int)Math.Min(lengthTotal - decompressedBytes, (long)bytesRemaining);
-                    int numBytesRead = await dataReader.ReadAsync(buffer, 0, (int)(sliceSize));
+                    int sliceSize = (int)Math.Min(lengthTotal - decompressedBytes, bytesRemaining);
+                    int numBytesRead = await dataReader.ReadAsync(buffer, 0, sliceSize);
                     if (numBytesRead < 1) throw new ApplicationException("Unexpected end of file");
-                    decompressedBytes += (uint)numBytesRead;
+                    decompressedBytes += numBytesRead;
                     long samplesInSlice = maxBits > 8 ? numBytesRead / 2 : numBytesRead;
                     if (outputDestOffset + samplesInSlice > dest.Length)
                         throw new TiffReadException("Strip data exceeds image dimensions");
