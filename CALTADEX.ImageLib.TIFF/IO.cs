@@ -342,8 +342,7 @@ namespace CALTADEX.ImageLib.TIFF
                 }
                 else if(deferred.data is double dub)
                 {
-                    var f = fractionalize(dub);
-                    var (numerator, denominator) = f;
+                    var (numerator, denominator) = fractionalize(dub);
                     await writeUInt32(numerator);
                     await writeUInt32(denominator);
                 }
