@@ -256,7 +256,7 @@ namespace CALTADEX.ImageLib.TIFF
             {
                 var page = image.page[pagei];
                 var locs = pageLocations[pagei];
-                string photoKey = ((int)TagID.PhotometricInterpretation).ToString() ?? "";
+                string photoKey = ((int)TagID.PhotometricInterpretation).ToString();
                 ushort photo = valueOr<ushort>(() => ((ushort[])page.metadata[photoKey])[0], 0);
                 bool gotMelanieOD = page.metadata.ContainsKey("36864");
                 
