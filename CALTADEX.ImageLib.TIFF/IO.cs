@@ -337,7 +337,7 @@ namespace CALTADEX.ImageLib.TIFF
                     await dest.WriteAsync(bytes, 0, bytes.Length);
                 else if(deferred.data is string str)
                 {
-                    var asciiBytes = UTF8Encoding.ASCII.GetBytes(str);
+                    var asciiBytes = Encoding.ASCII.GetBytes(str);
                     await dest.WriteAsync(asciiBytes, 0, asciiBytes.Length);
                 }
                 else if(deferred.data is double dub)
