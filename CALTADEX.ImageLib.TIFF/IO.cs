@@ -113,12 +113,12 @@ namespace CALTADEX.ImageLib.TIFF
         // metadata, we return null and they'll get exposed as Page.metadata
         private static Azure.Image.Processing.ImageInfoSapphire parseAzureMetadata(Page page, Tag[] tags)
         {
-            bool isSapphire = page.metadata.ContainsKey("40092");
-            if(!isSapphire)
+            bool isAzureImage = page.metadata.ContainsKey("40092");
+            if(!isAzureImage)
                 return null;
             bool isAzureOrSapphire = !page.metadata.TryGetValue("305", out var softwareNameObj) || softwareNameObj as string == "Sapphire";
-            var postscriptPointCaptures = page.metadata.TryGetValue("305", out var anotherSoftwareNameObj) && anotherSoftwareNameObj as string == "Azure Imaging Systems";
-            if (isAzureOrSapphire || postscriptPointCaptures)
+            var isAzureImagingSystems = page.metadata.TryGetValue("305", out var anotherSoftwareNameObj) && anotherSoftwareNameObj as string == "Azure Imaging Systems";
+            if (isAzureOrSapphire || isAzureImagingSystems)
             {
                 var tag = Tag.find(tags, TagID.AzureImageInfo);
                 if (isAzureOrSapphire)
@@ -197,7 +197,7 @@ namespace CALTADEX.ImageLib.TIFF
             byte byteOrderMark = (byte)(BitConverter.GetBytes((ushort)1)[0] == 1 ? 'I' : 'M');
             await dest.WriteAsync(new byte[] { byteOrderMark, byteOrderMark });
             await writeUInt16(42); // TIFF version number
-            long firstOFDMarkerPos = dest.Position; // we return to this location to substitute the correct offset once we know it
+            long firstIFDMarkerPos = dest.Position; // we return to this location to substitute the correct offset once we know it
             await writeUInt32(0);
             deferredWrites = new List<DeferredWrite>();
             var pageLocations = image.page.Select(_ => new StripInfo()).ToArray();
@@ -247,7 +247,7 @@ namespace CALTADEX.ImageLib.TIFF
             }
             // write the IFDs
             long startOfIFDs = dest.Position;
-            dest.Position = firstOFDMarkerPos;
+            dest.Position = firstIFDMarkerPos;
             await writeUInt32((uint)startOfIFDs);
             dest.Position = startOfIFDs;
             object meta;
@@ -256,7 +256,7 @@ namespace CALTADEX.ImageLib.TIFF
             {
                 var page = image.page[pagei];
                 var locs = pageLocations[pagei];
-                string photoKey = ((int)TagID.PhotometricInterpretation).ToString() ?? "";
+                string photoKey = ((int)TagID.PhotometricInterpretation).ToString();
                 ushort photo = valueOr<ushort>(() => ((ushort[])page.metadata[photoKey])[0], 0);
                 bool gotMelanieOD = page.metadata.ContainsKey("36864");
                 
@@ -337,13 +337,12 @@ namespace CALTADEX.ImageLib.TIFF
                     await dest.WriteAsync(bytes, 0, bytes.Length);
                 else if(deferred.data is string str)
                 {
-                    var asciiBytes = UTF8Encoding.ASCII.GetBytes(str);
+                    var asciiBytes = Encoding.ASCII.GetBytes(str);
                     await dest.WriteAsync(asciiBytes, 0, asciiBytes.Length);
                 }
                 else if(deferred.data is double dub)
                 {
-                    var f = fractionalize(dub);
-                    var (numerator, denominator) = f;
+                    var (numerator, denominator) = fractionalize(dub);
                     await writeUInt32(numerator);
                     await writeUInt32(denominator);
                 }
@@ -444,7 +443,7 @@ namespace CALTADEX.ImageLib.TIFF
             return (totalBitsRequiredByExtraSamples + 7) / 8;
         }
 
-        private static readonly TiffType[] tagTypesEncodableInCountField = { TiffType.dword, TiffType.word, TiffType.@byte, TiffType.signedshort, TiffType.signedbyte, TiffType.ascii, TiffType.undefine };
+        private static readonly TiffType[] tagTypesEncodableInOffsetField = { TiffType.dword, TiffType.word, TiffType.@byte, TiffType.signedshort, TiffType.signedbyte, TiffType.ascii, TiffType.undefine };
 
         private struct TiffTag
         {
@@ -479,7 +478,7 @@ namespace CALTADEX.ImageLib.TIFF
                 case TiffType.@byte:
                     if (t.id == 700)
                         return parseXML(bytes);
-                    if (t.id == 40092)
+                    if (t.id == (uint)TagID.AzureImageInfo)
                         return bytes;
                     if(t.id > 40090 && t.id < 40096)
                         return Encoding.UTF8.GetString(bytes);
@@ -488,24 +487,24 @@ namespace CALTADEX.ImageLib.TIFF
                 case TiffType.ascii:
                     return Encoding.ASCII.GetString(bytes, 0, bytes.Last() == 0 ? bytes.Length - 1 : bytes.Length);
                 case TiffType.word:
-                    var ret1 = new ushort[t.count];
+                    var words = new ushort[t.count];
                     for (int i = 0; i < t.count; i++)
-                        ret1[i] = byteOrder.ToUInt16(bytes, i * 2);
-                    return ret1;
+                        words[i] = byteOrder.ToUInt16(bytes, i * 2);
+                    return words;
                 case TiffType.dword:
-                    var ret2 = new uint[t.count];
+                    var dwords = new uint[t.count];
                     for (int i = 0; i < t.count; i++)
-                        ret2[i] = byteOrder.ToUInt32(bytes, i * 4);
-                    return ret2;
+                        dwords[i] = byteOrder.ToUInt32(bytes, i * 4);
+                    return dwords;
                 case TiffType.rational:
-                    var ret3 = new double[t.count];
+                    var rationals = new double[t.count];
                     for(int i = 0; i < t.count; i++)
                     {
                         var numerator = byteOrder.ToUInt32(bytes, i*8);
                         var divisor = byteOrder.ToUInt32(bytes, i*8 + 4);
-                        ret3[i] = numerator / (double)(divisor);
+                        rationals[i] = numerator / (double)(divisor);
                     }
-                    return ret3;
+                    return rationals;
                 case TiffType.undefine:
                     return bytes;
             }
@@ -535,7 +534,7 @@ namespace CALTADEX.ImageLib.TIFF
             var tags = new List<Tag>();
             foreach (var pt in pending.Where(p => p.count != 0))
             {
-                if (pt.id == 36864 && pt.count == 1)
+                if (pt.id == (uint)TagID.MelanieOD && pt.count == 1)
                 {
                     // a single-entry Melanie OD tag holds data that runs up to the end of the file
                     int melanieByteCount = (int)(stream.Length - byteOrder.ToUInt32(pt.offset, 0));
@@ -545,14 +544,14 @@ namespace CALTADEX.ImageLib.TIFF
                 else
                 {
                     int byteCount = TiffTypeSize.forType(pt.type) * pt.count;
-                    bool inOffset = byteCount <= 4 && tagTypesEncodableInCountField.Contains(pt.type);
+                    bool inOffset = byteCount <= 4 && tagTypesEncodableInOffsetField.Contains(pt.type);
                     uint offsetAsInt = byteOrder.ToUInt32(pt.offset, 0);
                     byte[] data = inOffset ? pt.offset[..byteCount] : await getBytesAt(stream, offsetAsInt, byteCount);
                     tags.Add(new Tag(pt.id, tagValueFromBytes(byteOrder, pt, data)));
                     // remember where the hash tag's data was in case we want to overwrite
                     // this part of the file. Simpler than saving off the whole
                     // buffer and then indexing the tags by file offset.
-                    if (pt.id == 65280)
+                    if (pt.id == (uint)TagID.MimeraHash)
                         tags.Add(new Tag(TagID.MimeraHashLocation, offsetAsInt));
                 }
             }
@@ -613,10 +612,10 @@ namespace CALTADEX.ImageLib.TIFF
                 var dataReader = compr(stream);
                 while (decompressedBytes < lengthTotal)
                 {
-                    int sliceSize = (int)Math.Min(lengthTotal - decompressedBytes, (long)bytesRemaining);
-                    int numBytesRead = await dataReader.ReadAsync(buffer, 0, (int)(sliceSize));
+                    int sliceSize = (int)Math.Min(lengthTotal - decompressedBytes, bytesRemaining);
+                    int numBytesRead = await dataReader.ReadAsync(buffer, 0, sliceSize);
                     if (numBytesRead < 1) throw new ApplicationException("Unexpected end of file");
-                    decompressedBytes += (uint)numBytesRead;
+                    decompressedBytes += numBytesRead;
                     long samplesInSlice = maxBits > 8 ? numBytesRead / 2 : numBytesRead;
                     if (outputDestOffset + samplesInSlice > dest.Length)
                         throw new TiffReadException("Strip data exceeds image dimensions");
