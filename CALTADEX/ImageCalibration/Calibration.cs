@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.Text.Json;
 using CALTADEX.Port;
-using CALTADEX.Port.D;
+using CALTADEX.Port.CurveData;
 
 namespace CALTADEX.ImageCalibration;
 

@@ -2,7 +2,7 @@ using CALTADEX.ImageKit;
 using CALTADEX.Port.KT;
 using CALTADEX.Port;
 using System.Drawing;
-using CALTADEX.Port.D;
+using CALTADEX.Port.CurveData;
 
 
 namespace CALTADEX.ImageCalibration;

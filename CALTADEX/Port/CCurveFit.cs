@@ -1,4 +1,4 @@
-using CALTADEX.Port.D;
+using CALTADEX.Port.CurveData;
 
 namespace CALTADEX.Port.KT;
 

@@ -1,5 +1,5 @@
 using System.Collections;
-using CALTADEX.Port.D;
+using CALTADEX.Port.CurveData;
 
 namespace CALTADEX.Port;
 

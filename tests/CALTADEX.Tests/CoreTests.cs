@@ -3,7 +3,7 @@ using System.Text.Json;
 using CALTADEX.ImageCalibration;
 using CALTADEX.ImageKit;
 using CALTADEX.Port;
-using CALTADEX.Port.D;
+using CALTADEX.Port.CurveData;
 using CALTADEX.StateKit;
 
 namespace CALTADEX.Tests;

@@ -1,4 +1,4 @@
-namespace CALTADEX.Port.D;
+namespace CALTADEX.Port.CurveData;
 
 /// <summary>
 /// One sample pair of a curve fit. Copies go through copy() (see Alloc.memcpypts).
