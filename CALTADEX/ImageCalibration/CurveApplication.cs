@@ -1,5 +1,5 @@
 using CALTADEX.ImageKit;
-using CALTADEX.Port.KT;
+using CALTADEX.Port.CurveFit;
 using CALTADEX.Port;
 using System.Drawing;
 using CALTADEX.Port.CurveData;

@@ -1,7 +1,7 @@
 using System.Drawing;
 using CALTADEX.ImageCalibration;
 using CALTADEX.ImageKit;
-using CALTADEX.Port.KT;
+using CALTADEX.Port.CurveFit;
 
 namespace CALTADEX.Tests;
 

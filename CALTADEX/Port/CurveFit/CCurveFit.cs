@@ -1,6 +1,6 @@
 using CALTADEX.Port.CurveData;
 
-namespace CALTADEX.Port.KT;
+namespace CALTADEX.Port.CurveFit;
 
 /// <summary>
 /// Fits a curve through sample pairs by fit code:
