@@ -34,34 +34,34 @@ public record CurveApplication(double[] LUT, double R2)
     /// </summary>
     public static CCurveFit Fitter(double[] x, double[] y, int fit, int bpp)
     {
-        CCurveFit m_curveFitter = new CCurveFit();
+        CCurveFit curveFitter = new CCurveFit();
         for (int i=0; i < x.Length; i++)
         {
-            m_curveFitter.AddSamplePair(x[i], y[i], null, false, true);
+            curveFitter.AddSamplePair(x[i], y[i], null, false, true);
         }
-        SetupCurveFitterCurveType(m_curveFitter, fit, bpp);
-        m_curveFitter.Fit(fit, out _);
-        return m_curveFitter;
+        SetupCurveFitterCurveType(curveFitter, fit, bpp);
+        curveFitter.Fit(fit, out _);
+        return curveFitter;
     }
 
-    private static void SetupCurveFitterCurveType(CCurveFit m_curveFitter, int m_curveTypeUsed, int bitsPerPixel) {
+    private static void SetupCurveFitterCurveType(CCurveFit curveFitter, int curveTypeUsed, int bitsPerPixel) {
 		// 8 bits gives 255 and 16 bits gives 65535.
 		int nMaxGreyValue = (int)Math.Pow(2.0, bitsPerPixel) - 1;
 
 		// The codes below are rewritten into log space before fitting. Other codes keep the raw
 		// pairs.
-		switch(m_curveTypeUsed) {
+		switch(curveTypeUsed) {
 			case 8:
 			case 12:
 			case 6:
 			case 16:
 			case 7:
 			case 11: {
-				double[] x = new double[m_curveFitter.GetPairCount()];
-				double[] y = new double[m_curveFitter.GetPairCount()];
+				double[] x = new double[curveFitter.GetPairCount()];
+				double[] y = new double[curveFitter.GetPairCount()];
 
-				for(int x1 = 0; x1 < m_curveFitter.GetPairCount(); x1++) { 
-					m_curveFitter.GetPairValue(x1, out double xval, out double yval);
+				for(int x1 = 0; x1 < curveFitter.GetPairCount(); x1++) { 
+					curveFitter.GetPairValue(x1, out double xval, out double yval);
 					// x and y are reversed!!
                     // y values for LUT 
 					if(xval >= nMaxGreyValue) {
@@ -77,11 +77,11 @@ public record CurveApplication(double[] LUT, double R2)
 
                 // Pairs are written in reverse order, with each x kept beside its own y. For 8
                 // bits, grey 229.5 becomes log10(25.5/255) = -1.
-                for (int x1 = 0; x1 < m_curveFitter.GetPairCount(); x1++)
+                for (int x1 = 0; x1 < curveFitter.GetPairCount(); x1++)
                 {
-                    var yval = y[m_curveFitter.GetPairCount() - x1 - 1];
-                    var xval = Math.Log10((nMaxGreyValue - x[m_curveFitter.GetPairCount() - x1 - 1]) / nMaxGreyValue);
-					m_curveFitter.SetPairValue(x1, xval, yval);
+                    var yval = y[curveFitter.GetPairCount() - x1 - 1];
+                    var xval = Math.Log10((nMaxGreyValue - x[curveFitter.GetPairCount() - x1 - 1]) / nMaxGreyValue);
+					curveFitter.SetPairValue(x1, xval, yval);
                 }
             }
             break;
@@ -98,19 +98,19 @@ public record CurveApplication(double[] LUT, double R2)
     {
         // Sampled grey levels become x and the wedge steps become y, so Steps must have at least
         // as many entries as points.
-        double[] appyL = application.Select(pt => sourceMemory.GetPixelValueS(pt)).ToArray();
+        double[] samples = application.Select(pt => sourceMemory.GetPixelValueS(pt)).ToArray();
 
 		int bitsPerPixel = sourceMemory.BytesPerPixel * 8;
 
 		// 256 for one byte per pixel and 65536 for two.
-		int m_nCountLookupPoints = (int)Math.Pow(2.0, (double)bitsPerPixel);
+		int nCountLookupPoints = (int)Math.Pow(2.0, (double)bitsPerPixel);
 
-		CCurveFit fitter = Fitter(appyL, wedge.Steps, throughZero(intersectOrigin, (int)curveType), sourceMemory.BytesPerPixel* 8);
+		CCurveFit fitter = Fitter(samples, wedge.Steps, throughZero(intersectOrigin, (int)curveType), sourceMemory.BytesPerPixel* 8);
 
         int MAXGREYLEVEL = sourceMemory.Depth == ImageMemoryDepth.EightBit ? 256 : 65536;
         // The table index is the grey level. Log curve types put each index through the fit's own
         // rewrite, log10((M - x)/M) with M = N - 1 and x clamped to M - 1, so x = 0 maps to 0.
-        int nMaxGreyValue = m_nCountLookupPoints - 1;
+        int nMaxGreyValue = nCountLookupPoints - 1;
         var values = curveType == CurveType.LogLinearTrans || curveType == CurveType.LogLinear || curveType == CurveType.LogQuadratic
             ? Enumerable.Range(0, MAXGREYLEVEL).Select(x => fitter.Prediction(Math.Log10((double)(nMaxGreyValue - Math.Min(x, nMaxGreyValue - 1)) / (double)nMaxGreyValue))).ToArray()
             : Enumerable.Range(0, sourceMemory.Depth == ImageMemoryDepth.EightBit ? 256 : 65536).Select(x => fitter.Prediction(x)).ToArray();
@@ -133,13 +133,13 @@ public record CurveApplication(double[] LUT, double R2)
 		|| fitType == 12;
 
     // Helper function
-    public static int throughZero(bool intersectOrigin, int x) {
+    public static int throughZero(bool intersectOrigin, int fitType) {
         // Free and origin-constrained codes map to each other. For example, 3 maps to 10 when
         // intersectOrigin is set, and 10 maps back to 3 when it is clear. Unlisted codes pass
         // through unchanged.
         if (!intersectOrigin)
         {
-            return x switch
+            return fitType switch
             {
                 10 => 3,
                 9 => 2,
@@ -148,12 +148,12 @@ public record CurveApplication(double[] LUT, double R2)
                 11 => 7,
                 12 => 8,
                 16 => 6,
-                _ => (int)x,
+                _ => (int)fitType,
             };
         }
         else
         {
-            return x switch
+            return fitType switch
             {
                 3 => 10,
                 6 => 16,
@@ -162,7 +162,7 @@ public record CurveApplication(double[] LUT, double R2)
                 7 => 11,
                 14 => 15,
                 8 => 12,
-                _ => (int)x,
+                _ => (int)fitType,
             };
         }
     }
