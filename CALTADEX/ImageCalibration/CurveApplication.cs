@@ -103,7 +103,7 @@ public record CurveApplication(double[] LUT, double R2)
 		int bitsPerPixel = sourceMemory.BytesPerPixel * 8;
 
 		// 256 for one byte per pixel and 65536 for two.
-		int nCountLookupPoints = (int)Math.Pow(2.0, (double)bitsPerPixel);
+		int nCountLookupPoints = (int)Math.Pow(2.0, bitsPerPixel);
 
 		CCurveFit fitter = Fitter(samples, wedge.Steps, throughZero(intersectOrigin, (int)curveType), sourceMemory.BytesPerPixel* 8);
 
@@ -112,7 +112,7 @@ public record CurveApplication(double[] LUT, double R2)
         // rewrite, log10((M - x)/M) with M = N - 1 and x clamped to M - 1, so x = 0 maps to 0.
         int nMaxGreyValue = nCountLookupPoints - 1;
         var values = curveType == CurveType.LogLinearTrans || curveType == CurveType.LogLinear || curveType == CurveType.LogQuadratic
-            ? Enumerable.Range(0, MAXGREYLEVEL).Select(x => fitter.Prediction(Math.Log10((double)(nMaxGreyValue - Math.Min(x, nMaxGreyValue - 1)) / (double)nMaxGreyValue))).ToArray()
+            ? Enumerable.Range(0, MAXGREYLEVEL).Select(x => fitter.Prediction(Math.Log10((double)(nMaxGreyValue - Math.Min(x, nMaxGreyValue - 1)) / nMaxGreyValue))).ToArray()
             : Enumerable.Range(0, sourceMemory.Depth == ImageMemoryDepth.EightBit ? 256 : 65536).Select(x => fitter.Prediction(x)).ToArray();
 
 		return new CurveApplication(
@@ -148,7 +148,7 @@ public record CurveApplication(double[] LUT, double R2)
                 11 => 7,
                 12 => 8,
                 16 => 6,
-                _ => (int)fitType,
+                _ => fitType,
             };
         }
         else
@@ -162,7 +162,7 @@ public record CurveApplication(double[] LUT, double R2)
                 7 => 11,
                 14 => 15,
                 8 => 12,
-                _ => (int)fitType,
+                _ => fitType,
             };
         }
     }
