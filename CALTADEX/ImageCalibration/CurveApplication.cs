@@ -105,7 +105,7 @@ public record CurveApplication(double[] LUT, double R2)
 		// 256 for one byte per pixel and 65536 for two.
 		int nCountLookupPoints = (int)Math.Pow(2.0, bitsPerPixel);
 
-		CCurveFit fitter = Fitter(samples, wedge.Steps, throughZero(intersectOrigin, (int)curveType), sourceMemory.BytesPerPixel* 8);
+		CCurveFit fitter = Fitter(samples, wedge.Steps, throughZero(intersectOrigin, (int)curveType), bitsPerPixel);
 
         int MAXGREYLEVEL = sourceMemory.Depth == ImageMemoryDepth.EightBit ? 256 : 65536;
         // The table index is the grey level. Log curve types put each index through the fit's own
@@ -113,7 +113,7 @@ public record CurveApplication(double[] LUT, double R2)
         int nMaxGreyValue = nCountLookupPoints - 1;
         var values = curveType == CurveType.LogLinearTrans || curveType == CurveType.LogLinear || curveType == CurveType.LogQuadratic
             ? Enumerable.Range(0, MAXGREYLEVEL).Select(x => fitter.Prediction(Math.Log10((double)(nMaxGreyValue - Math.Min(x, nMaxGreyValue - 1)) / nMaxGreyValue))).ToArray()
-            : Enumerable.Range(0, sourceMemory.Depth == ImageMemoryDepth.EightBit ? 256 : 65536).Select(x => fitter.Prediction(x)).ToArray();
+            : Enumerable.Range(0, MAXGREYLEVEL).Select(x => fitter.Prediction(x)).ToArray();
 
 		return new CurveApplication(
 			values,
