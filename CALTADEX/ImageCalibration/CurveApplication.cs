@@ -176,10 +176,10 @@ public record CurveApplication(double[] LUT, double R2)
     {
         var best = (await Task.WhenAll(new[]
         {
-            throughZero(intersectOrigin, 3),
-            throughZero(intersectOrigin, 2),
-            throughZero(intersectOrigin, 6),
-            throughZero(intersectOrigin, 8),
+            throughZero(intersectOrigin, (int)CurveType.Quadratic),
+            throughZero(intersectOrigin, (int)CurveType.Linear),
+            throughZero(intersectOrigin, (int)CurveType.LogLinear),
+            throughZero(intersectOrigin, (int)CurveType.LogQuadratic),
         }.Select(ct => Task.Run(() =>
         {
             return Fitter(x, y, ct, bpp);
