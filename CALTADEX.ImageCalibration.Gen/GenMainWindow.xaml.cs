@@ -103,7 +103,6 @@ public partial class GenMainWindow : Window {
 
     // apply false color
     var prev = DataContext as DerivedContext;
-    var prevState = store.State;
 
     // The image file is read again only when the path changes; otherwise the previous ImageMemory
     // is reused.
