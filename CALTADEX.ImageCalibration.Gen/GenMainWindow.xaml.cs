@@ -347,12 +347,12 @@ public partial class GenMainWindow : Window {
   }
 
   async void onAutoFit(object sender, RoutedEventArgs e) {
-    var prev = DataContext as DerivedContext;
-    var prevState = store.State;
-    var mem = prev?.ImageMemory;
+    var context = DataContext as DerivedContext;
+    var state = store.State;
+    var mem = context?.ImageMemory;
     if (mem == null) return;
-    var curveType = await CurveApplication.BestFit(prevState.Calibration.Application.Select(x => mem.GetPixelValueS(x.X, x.Y)).ToArray(), prevState.Calibration.Map.Steps,
-      prevState.Calibration.IntersectOrigin, mem.BytesPerPixel * 8);
+    var curveType = await CurveApplication.BestFit(state.Calibration.Application.Select(x => mem.GetPixelValueS(x.X, x.Y)).ToArray(), state.Calibration.Map.Steps,
+      state.Calibration.IntersectOrigin, mem.BytesPerPixel * 8);
     // The fitted type is dispatched like a manual pick but is not pushed onto the undo list.
     store.Dispatch(new GenAction.CurveType(curveType));
   }
