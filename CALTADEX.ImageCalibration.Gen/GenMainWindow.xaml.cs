@@ -175,11 +175,11 @@ public partial class GenMainWindow : Window {
     return pt;
   }
 
-  void OnBeginInteraction(object sender, MouseButtonEventArgs e1) {
+  void OnBeginInteraction(object sender, MouseButtonEventArgs e) {
     // Bail if interactions aren't allowed.
     if (store.State.ReadOnly || DerivedDataContext.ImageMemory == null) return;
-    var screenPt = e1.GetPosition(dragContainer);
-    var mouseDownPt = ClipPointToImageSpaceBounds(DomainPoint(e1));
+    var screenPt = e.GetPosition(dragContainer);
+    var mouseDownPt = ClipPointToImageSpaceBounds(DomainPoint(e));
     if (DerivedDataContext?.ImageMemory == null) return;
     if (DerivedDataContext is {} _ && DerivedDataContext.State.Calibration.Map.Steps.Length > 0) {
       var hitStep = DerivedDataContext?.State.Calibration.Application == null ? -1 : Array.FindIndex(DerivedDataContext.State.Calibration.Application, (i) => {
@@ -190,15 +190,15 @@ public partial class GenMainWindow : Window {
       });
       if (hitStep > -1) {
         var application = DerivedDataContext.State.Calibration.Application;
-        Drag(e2 => {
-          var currentPt = ClipPointToImageSpaceBounds(DomainPoint(e2));
+        Drag(moveArgs => {
+          var currentPt = ClipPointToImageSpaceBounds(DomainPoint(moveArgs));
           var newApplication = application.Select((a, i) => i == hitStep ? currentPt : a).ToArray();
           store.Dispatch(new GenAction.WedgeApplication(newApplication));
         }, _ => undoList.Push(store.State));
       } else {
         // Fill linear space along path of drag
-        Drag(e2 => {
-          var mouseUpPt = ClipPointToImageSpaceBounds(DomainPoint(e2));
+        Drag(moveArgs => {
+          var mouseUpPt = ClipPointToImageSpaceBounds(DomainPoint(moveArgs));
           var steps = DerivedDataContext.State.Calibration.Map.Steps.Length;
           // The points are spaced evenly from the press to the current point, both ends included.
           // For example, 5 steps over a 100 px drag gives dx = 25, so X = 0, 25, 50, 75, 100.
