@@ -20,7 +20,7 @@ namespace CALTADEX.ImageCalibration.Gen
 			System.Drawing.Point[]? application, bool showLabels)
 		{
 			var gutter = 8;
-			var	redPen = new Pen(Brushes.ForestGreen, 1.0);
+			var	markerPen = new Pen(Brushes.ForestGreen, 1.0);
 
 			using var dc = Image.RenderOpen();
 			
@@ -74,16 +74,16 @@ namespace CALTADEX.ImageCalibration.Gen
 				{
 					var labelCenter = ToScreen(application[i].X, application[i].Y);
 					dc.DrawEllipse(Brushes.White, null, new Point(labelCenter.X, labelCenter.Y), 8, 8);
-					dc.DrawEllipse(null, redPen, new Point(labelCenter.X, labelCenter.Y), 6, 6);
+					dc.DrawEllipse(null, markerPen, new Point(labelCenter.X, labelCenter.Y), 6, 6);
 					if (showLabels)
 					{
 						// The label sits left of the marker: a leader line from -60 to -10, a
 						// 20-pixel box from -80 to -60, and the 1-based step number centred at
 						// -70.
-						dc.DrawLine(redPen,
+						dc.DrawLine(markerPen,
 							new Point(labelCenter.X - 60.0, labelCenter.Y),
 							new Point(labelCenter.X - 10.0, labelCenter.Y));
-						dc.DrawRectangle(Brushes.White, redPen,
+						dc.DrawRectangle(Brushes.White, markerPen,
 							new Rect(labelCenter.X - 80, labelCenter.Y - 10, 20, 20));
 						var ftxt = new FormattedText($"{i + 1}", CultureInfo.CurrentCulture, FlowDirection.LeftToRight,
 							labelFormat, 10.0, Brushes.Black, 1.0);
