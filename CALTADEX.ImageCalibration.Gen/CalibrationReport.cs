@@ -63,7 +63,7 @@ namespace CALTADEX.ImageCalibration.Gen {
 
             // otherwise, try to build the metadata from the arguments
             try {
-                var result = new GxPMetadata() {
+                return new GxPMetadata() {
                     AnalysisDate = CmdDate("cfr-analysisDate"),
                     AnalysisUser = CmdArg("cfr-analysisUser"),
                     ApprovalDate = CmdDate("cfr-approvalDate"),
@@ -75,7 +75,6 @@ namespace CALTADEX.ImageCalibration.Gen {
                     WorkingFolder = new DirectoryInfo(CmdArg("cfr-folder"))
                     
                 };
-                return result;
             }
             catch {
                 return null;
