@@ -126,7 +126,7 @@ namespace CALTADEX.ImageCalibration.Gen {
             // Step i is paired by position with Application[i], and its sample is the pixel value
             // there.
             double[] sampledSteps = calibration.Map.Steps.ToArray()
-                .Select((a, i) => (double)((ImageMemoryInteger<ushort>)mem).GetPixelValueS(calibration.Application[i])).ToArray();
+                .Select((a, i) => ((ImageMemoryInteger<ushort>)mem).GetPixelValueS(calibration.Application[i])).ToArray();
 
             var curveApplication = CurveApplication.Apply(calibration.CurveType, calibration.IntersectOrigin, calibration.Map, calibration.Application, mem);
 

@@ -28,7 +28,7 @@ namespace CALTADEX.ImageCalibration.Gen {
                 var lutMax = greyIntensityMaxValue - 1;
                 model.Series.Add(new FunctionSeries((double x) => 
                     Math.Min(axisMax * 0.99, Math.Max(axisMin * 1.01, lut[x < 0 ? 0 : (x > lutMax ? lutMax : (int)x)])), 
-                        (double)0, (double)greyIntensityMaxValue - 1, (double)greyIntensityMaxValue / 100));
+                        0, greyIntensityMaxValue - 1, (double)greyIntensityMaxValue / 100));
             }
 
             var scatterSeries = new ScatterSeries { SeriesGroupName = "Samples" };
