@@ -37,8 +37,8 @@ namespace CALTADEX.UIKit {
         /// Replaces the delegate of a converter declared in resources. The key must exist and hold
         /// a TLValueConverter, otherwise the lookup or the cast throws.
         /// </summary>
-        public static void Set(ResourceDictionary resouces, string key, Func<object, object, object> f) {
-            ((TLValueConverter)resouces[key])._code = f;
+        public static void Set(ResourceDictionary resources, string key, Func<object, object, object> code) {
+            ((TLValueConverter)resources[key])._code = code;
         }
     }
     
@@ -48,8 +48,8 @@ namespace CALTADEX.UIKit {
     public class TLMultiValueConverter : IMultiValueConverter {
         private Func<object[], object, object> _code;
 
-        public TLMultiValueConverter(Func<object[], object, object> c) {
-            _code = c;
+        public TLMultiValueConverter(Func<object[], object, object> code) {
+            _code = code;
         }
 
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
