@@ -63,7 +63,7 @@ namespace CALTADEX.ImageCalibration.Gen {
 
             // otherwise, try to build the metadata from the arguments
             try {
-                var result = new GxPMetadata() {
+                return new GxPMetadata() {
                     AnalysisDate = CmdDate("cfr-analysisDate"),
                     AnalysisUser = CmdArg("cfr-analysisUser"),
                     ApprovalDate = CmdDate("cfr-approvalDate"),
@@ -75,7 +75,6 @@ namespace CALTADEX.ImageCalibration.Gen {
                     WorkingFolder = new DirectoryInfo(CmdArg("cfr-folder"))
                     
                 };
-                return result;
             }
             catch {
                 return null;
@@ -127,7 +126,7 @@ namespace CALTADEX.ImageCalibration.Gen {
             // Step i is paired by position with Application[i], and its sample is the pixel value
             // there.
             double[] sampledSteps = calibration.Map.Steps.ToArray()
-                .Select((a, i) => (double)((ImageMemoryInteger<ushort>)mem).GetPixelValueS(calibration.Application[i])).ToArray();
+                .Select((a, i) => ((ImageMemoryInteger<ushort>)mem).GetPixelValueS(calibration.Application[i])).ToArray();
 
             var curveApplication = CurveApplication.Apply(calibration.CurveType, calibration.IntersectOrigin, calibration.Map, calibration.Application, mem);
 

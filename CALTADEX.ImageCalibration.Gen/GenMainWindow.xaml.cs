@@ -103,7 +103,6 @@ public partial class GenMainWindow : Window {
 
     // apply false color
     var prev = DataContext as DerivedContext;
-    var prevState = store.State;
 
     // The image file is read again only when the path changes; otherwise the previous ImageMemory
     // is reused.
@@ -176,11 +175,11 @@ public partial class GenMainWindow : Window {
     return pt;
   }
 
-  void OnBeginInteraction(object sender, MouseButtonEventArgs e1) {
+  void OnBeginInteraction(object sender, MouseButtonEventArgs e) {
     // Bail if interactions aren't allowed.
     if (store.State.ReadOnly || DerivedDataContext.ImageMemory == null) return;
-    var screenPt = e1.GetPosition(dragContainer);
-    var mouseDownPt = ClipPointToImageSpaceBounds(DomainPoint(e1));
+    var screenPt = e.GetPosition(dragContainer);
+    var mouseDownPt = ClipPointToImageSpaceBounds(DomainPoint(e));
     if (DerivedDataContext?.ImageMemory == null) return;
     if (DerivedDataContext is {} _ && DerivedDataContext.State.Calibration.Map.Steps.Length > 0) {
       var hitStep = DerivedDataContext?.State.Calibration.Application == null ? -1 : Array.FindIndex(DerivedDataContext.State.Calibration.Application, (i) => {
@@ -191,15 +190,15 @@ public partial class GenMainWindow : Window {
       });
       if (hitStep > -1) {
         var application = DerivedDataContext.State.Calibration.Application;
-        Drag(e2 => {
-          var currentPt = ClipPointToImageSpaceBounds(DomainPoint(e2));
+        Drag(moveArgs => {
+          var currentPt = ClipPointToImageSpaceBounds(DomainPoint(moveArgs));
           var newApplication = application.Select((a, i) => i == hitStep ? currentPt : a).ToArray();
           store.Dispatch(new GenAction.WedgeApplication(newApplication));
         }, _ => undoList.Push(store.State));
       } else {
         // Fill linear space along path of drag
-        Drag(e2 => {
-          var mouseUpPt = ClipPointToImageSpaceBounds(DomainPoint(e2));
+        Drag(moveArgs => {
+          var mouseUpPt = ClipPointToImageSpaceBounds(DomainPoint(moveArgs));
           var steps = DerivedDataContext.State.Calibration.Map.Steps.Length;
           // The points are spaced evenly from the press to the current point, both ends included.
           // For example, 5 steps over a 100 px drag gives dx = 25, so X = 0, 25, 50, 75, 100.
@@ -348,12 +347,12 @@ public partial class GenMainWindow : Window {
   }
 
   async void onAutoFit(object sender, RoutedEventArgs e) {
-    var prev = DataContext as DerivedContext;
-    var prevState = store.State;
-    var mem = prev?.ImageMemory;
+    var context = DataContext as DerivedContext;
+    var state = store.State;
+    var mem = context?.ImageMemory;
     if (mem == null) return;
-    var curveType = await CurveApplication.BestFit(prevState.Calibration.Application.Select(x => mem.GetPixelValueS(x.X, x.Y)).ToArray(), prevState.Calibration.Map.Steps,
-      prevState.Calibration.IntersectOrigin, mem.BytesPerPixel * 8);
+    var curveType = await CurveApplication.BestFit(state.Calibration.Application.Select(x => mem.GetPixelValueS(x.X, x.Y)).ToArray(), state.Calibration.Map.Steps,
+      state.Calibration.IntersectOrigin, mem.BytesPerPixel * 8);
     // The fitted type is dispatched like a manual pick but is not pushed onto the undo list.
     store.Dispatch(new GenAction.CurveType(curveType));
   }
