@@ -294,7 +294,7 @@ namespace CALTADEX.GxP.Server {
 
         void onChangePort(object sender, RoutedEventArgs e) {
             // Text that cannot be parsed falls back to port 17080, and that value is saved.
-            updateServerConfig(c => c with { port = CALTADEX.f.Parse.int_32(((TextBox)sender).Text, 17080 ) });
+            updateServerConfig(c => c with { port = CALTADEX.f.Parse.int_32(((TextBox)sender).Text, Config.defaultPort ) });
         }
 
         void onSetConfigEnableHTTPS(object sender, BoolEventArgs e) {
