@@ -30,7 +30,7 @@ namespace CALTADEX.GxP.Server
             // The last log entry is taken as the checkout, so an empty log makes Last throw. The
             // names project and checkout must match both the XAML bindings and the dynamic reads
             // below.
-            DataContext = logs.Select(x=>new { project = (GxPProject)x.project, checkout = (GxPOperation)x.log.Last() } );
+            DataContext = logs.Select(x=>new { project = x.project, checkout = x.log.Last() } );
         }
 
         void onRefresh(object sender, RoutedEventArgs e)
@@ -52,8 +52,7 @@ namespace CALTADEX.GxP.Server
                     // to rejected, inside one transaction.
                     CFRDB.transaction(db.connection, q =>
                     {
-                        var payloadID = checkout.payloadID;
-                        DBAPIWrite.transition(q, proj.id, payloadID, "[ADMIN]", DateTime.Now, "CHECKOUT CANCELLED BY ADMIN", 
+                        DBAPIWrite.transition(q, proj.id, checkout.payloadID, "[ADMIN]", DateTime.Now, "CHECKOUT CANCELLED BY ADMIN", 
                             Environment.MachineName, "", Environment.UserDomainName ?? Environment.UserName, GxPProjectEvent.checkoutCancel, GxPProjectState.rejected);
                     }
                     );
