@@ -20,7 +20,7 @@ namespace CALTADEX.GxP.Server
     {
         public static readonly string name = OEM.SuiteName + " Server";
 
-        public static new App Self => Application.Current as App;
+        public static App Self => Application.Current as App;
 
         public static string version()
         {
