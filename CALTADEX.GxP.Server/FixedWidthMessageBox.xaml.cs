@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.Reflection;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
@@ -15,7 +14,7 @@ namespace CALTADEX.GxP.Server
         /// Each read builds a new WPF bitmap from the system Information icon.
         /// </summary>
         public BitmapSource image =>
-            Imaging.CreateBitmapSourceFromHIcon(((Icon)(typeof(SystemIcons).GetProperty("Information", BindingFlags.Static | BindingFlags.Public).GetValue(null, null))).Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            Imaging.CreateBitmapSourceFromHIcon(SystemIcons.Information.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
         public string message { get; private set; }
 
         public FixedWidthMessageBox(string msg, string title)
